@@ -1,0 +1,80 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace FenneTor
+{
+    /// <summary>
+    /// Holds unit mapping and conversion data loaded from an embedded UnitsMap.json resource.
+    /// </summary>
+    public static class UnitsHelper
+    {
+		/// <summary>
+		/// The static constructor starts loading but does not wait for it, so UnitsData can be null
+		/// briefly after first use.
+		/// </summary>
+		static UnitsHelper()
+        {
+            if(UnitsData == null)
+            {
+                LoadUnitData();
+            }
+        }
+
+        public static UnitsConversionData UnitsData { get; set; }
+
+        /// <summary>
+        /// Async void: the caller cannot await this, and exceptions are not returned to the caller.
+        /// </summary>
+        public static async void LoadUnitData()
+        {
+            var isoMappingJson = await GetFormDetails("UnitsMap");
+            UnitsData = ObjectExtensions.ConvertJsonStringToModel<UnitMapModel>(isoMappingJson).Units;
+
+        }
+
+        public static async Task<string> GetFormDetails(string jsonName)
+        {
+            var assembly = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
+            Assembly assemblies = Assembly.Load(new AssemblyName(assembly));
+            assemblies.GetManifestResourceNames();
+            // The resource is read from the Helpers folder, unlike StringHelpers.GetModelFromJson,
+            // which reads from Data.
+            Stream stream = assemblies.GetManifestResourceStream($"{assembly}.Helpers.{jsonName}.json");
+            string text = string.Empty;
+            if (stream != null)
+            {
+                using (var reader = new StreamReader(stream))
+                {
+                    text = await reader.ReadToEndAsync();
+                }
+            }
+
+            return text;
+        }
+
+        public class UnitMapModel
+        {
+            [JsonProperty("Units")]
+            public UnitsConversionData Units { get; set; }
+        }
+
+        public class UnitsConversionData
+        {
+            /// <summary>
+            /// Keys are lowercase unit names. ItoMConversion holds the imperial-to-metric factors,
+            /// which are also used, divided into one, for the reverse direction.
+            /// </summary>
+            [JsonProperty(PropertyName = "ItoMMapping")]
+            public Dictionary<string, string> ItoMMapping { get; set; }
+
+            [JsonProperty(PropertyName = "ItoMConversion")]
+            public Dictionary<string, float> ItoMConversion { get; set; }
+
+            [JsonProperty(PropertyName = "MtoIMapping")]
+            public Dictionary<string, string> MtoIMapping { get; set; }
+        }
+    }
+}
