@@ -28,7 +28,7 @@ namespace FenneTor
         /// All service roots below are built from BASE_URL in declaration order; a field must be
         /// declared after any field it concatenates, or it reads null during static initialization.
         /// </summary>
-        private static string BASE_URL = "https://api.vendor.example";
+        private static string BASE_URL = System.Environment.GetEnvironmentVariable("FENNETOR_API_URL") ?? "https://api.vendor.example";
         private static string AUTH_API_URL = BASE_URL + "/auth";
         private static string SEARCH_API_URL = BASE_URL + "/search";
 

@@ -14,7 +14,7 @@ namespace FenneTor.Resx {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FenneTor.Resx.AddMembersToGroupResx", typeof(FenneTor.MainPage).GetTypeInfo().Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("FenneTor.Resx.AddMembersToGroupResx", typeof(FenneTor.Views.MainPage).GetTypeInfo().Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

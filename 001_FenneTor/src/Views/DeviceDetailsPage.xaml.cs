@@ -1,6 +1,5 @@
 using FenneTor.Resx;
 using FenneTor.ViewModels;
-using FenneTor.ViewModels.BaseViewModel;
 using Prism.Mvvm;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -15,6 +14,8 @@ namespace FenneTor.Views
 		{
 			
 			InitializeComponent();
+			KpiList.ItemTemplate = CreateReadingTemplate();
+			AccessTypeView.Content = (View)CreateAccessTypeTemplate().CreateContent();
 		}
 
 		private DataTemplate CreateAccessTypeTemplate()
@@ -59,6 +60,48 @@ namespace FenneTor.Views
 			// This string tells the command which access type was chosen.
 			button.CommandParameter = commandParameter;
 			return button;
+		}
+
+		private DataTemplate CreateReadingTemplate ()
+		{
+			// The factory runs once per row, so every reading gets its own spans, label and cell.
+			return new DataTemplate (() =>
+			{
+				var nameSpan = new Span ();
+				nameSpan.SetBinding (Span.TextProperty, "Name");
+
+				var gapSpan = new Span { Text = "     " };
+
+				var valueSpan = new Span { Style = FindStyle ("header") };
+				valueSpan.SetBinding (Span.TextProperty, "Val");
+
+				// The units follow the value directly, with no separating space.
+				var unitsSpan = new Span { Style = FindStyle ("header") };
+				unitsSpan.SetBinding (Span.TextProperty, "Units");
+
+				var formatted = new FormattedString ();
+				formatted.Spans.Add (nameSpan);
+				formatted.Spans.Add (gapSpan);
+				formatted.Spans.Add (valueSpan);
+				formatted.Spans.Add (unitsSpan);
+
+				var label = new Label
+				{
+					Style = FindStyle ("label16"),
+					VerticalOptions = LayoutOptions.Center,
+					HorizontalOptions = LayoutOptions.EndAndExpand,
+					Margin = new Thickness (10, 0, 25, 0),
+					FormattedText = formatted
+				};
+
+				var content = new ContentView
+				{
+					BackgroundColor = Color.White,
+					Content = label
+				};
+
+				return new ViewCell { View = content };
+			});
 		}
 
 		private Style FindStyle(string key)

@@ -1,0 +1,10 @@
+namespace FenneTor.Extensions
+{
+    public static class StringExtensions
+    {
+        public static bool IsNumber(this string value)
+        {
+            return StringHelpers.IsNumber(value);
+        }
+    }
+}

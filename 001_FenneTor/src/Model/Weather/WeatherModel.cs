@@ -1,0 +1,7 @@
+namespace FenneTor.Model.Weather
+{
+    public class WeatherModel
+    {
+        public string temp_f { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+// Namespaces that files import but that hold nothing yet.
+namespace FenneTor.Base
+{
+}
+
+namespace FenneTor.Factories
+{
+}
+
+namespace FenneTor.Helpers.EqualityComparer
+{
+}
+
+namespace FenneTor.Styles
+{
+}
+
+namespace FenneTor.Services
+{
+}

@@ -1,0 +1,7 @@
+namespace FenneTor
+{
+    public interface ILogger
+    {
+        void WriteLine(string message);
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for Plugin.PushNotification (cross-platform part): the phone delivers the token and the messages.
+using System.Collections.Generic;
+
+namespace Plugin.PushNotification
+{
+    public delegate void PushNotificationTokenEventHandler(object source, PushNotificationTokenEventArgs e);
+
+    public delegate void PushNotificationDataEventHandler(object source, PushNotificationDataEventArgs e);
+
+    public delegate void PushNotificationResponseEventHandler(object source, PushNotificationResponseEventArgs e);
+
+    public class PushNotificationTokenEventArgs
+    {
+        public PushNotificationTokenEventArgs(string token) { Token = token; }
+
+        public string Token { get; }
+    }
+
+    public class PushNotificationDataEventArgs
+    {
+        public PushNotificationDataEventArgs(IDictionary<string, object> data) { Data = data; }
+
+        public IDictionary<string, object> Data { get; }
+    }
+
+    public class PushNotificationResponseEventArgs
+    {
+        public PushNotificationResponseEventArgs(IDictionary<string, object> data) { Data = data; }
+
+        public IDictionary<string, object> Data { get; }
+    }
+
+    public interface IPushNotification
+    {
+        string Token { get; }
+
+        event PushNotificationTokenEventHandler OnTokenRefresh;
+
+        event PushNotificationDataEventHandler OnNotificationReceived;
+
+        event PushNotificationResponseEventHandler OnNotificationOpened;
+    }
+
+    public static class CrossPushNotification
+    {
+        public static IPushNotification Current { get; } = new PushNotificationImplementation();
+    }
+
+    /// <summary>Each Raise method runs the handlers on the caller's thread, as the plugin does.</summary>
+    public class PushNotificationImplementation : IPushNotification
+    {
+        public string Token { get; private set; }
+
+        public event PushNotificationTokenEventHandler OnTokenRefresh;
+
+        public event PushNotificationDataEventHandler OnNotificationReceived;
+
+        public event PushNotificationResponseEventHandler OnNotificationOpened;
+
+        public void RaiseTokenRefresh(string token)
+        {
+            Token = token;
+            OnTokenRefresh?.Invoke(this, new PushNotificationTokenEventArgs(token));
+        }
+
+        public void RaiseNotificationReceived(IDictionary<string, object> data)
+        {
+            OnNotificationReceived?.Invoke(this, new PushNotificationDataEventArgs(data));
+        }
+
+        public void RaiseNotificationOpened(IDictionary<string, object> data)
+        {
+            OnNotificationOpened?.Invoke(this, new PushNotificationResponseEventArgs(data));
+        }
+    }
+}
