@@ -1,0 +1,39 @@
+using System;
+using Device;
+
+namespace FenneTor.Tests
+{
+    /// <summary>Each test gets a fresh phone (its own data folder and API data) with the app started on it.</summary>
+    public abstract class PhoneTest : IDisposable
+    {
+        protected Phone Phone { get; private set; }
+
+        protected PhoneTest()
+        {
+            Phone = new Phone();
+            Phone.Start();
+        }
+
+        /// <summary>Starts the app again on the same data folder, as after closing it.</summary>
+        protected void Restart()
+        {
+            var folder = Phone.DataFolder;
+            Phone.Dispose();
+            Phone = new Phone(folder);
+            Phone.Start();
+        }
+
+        /// <summary>Accepts the terms if shown, then signs in on the B2C page; returns the screen after it.</summary>
+        protected string SignIn(string email, string password)
+        {
+            if (Phone.Screen().Contains("TermOfUseDialogPage"))
+                Phone.Do("tap ACCEPT");
+            Phone.Do("tap Sign In");
+            Phone.Do("type email = " + email);
+            Phone.Do("type password = " + password);
+            return Phone.Do("tap Sign in");
+        }
+
+        public void Dispose() => Phone.Dispose();
+    }
+}
