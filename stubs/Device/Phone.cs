@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -26,7 +27,7 @@ namespace Device
     {
         public const string Help = "tap <text|name> | type <name|placeholder> = <text> | enter <name> | pick <name> = <item> | back\n" +
             "scroll <list> | network off|on | push <title>|<body>|<DeviceId> | tray <title>|<body>|<DeviceId> | token <value>\n" +
-            "qr <text> | api stop|start | wait | quit";
+            "qr <text> | api stop|start | locale <culture> | wait | quit";
 
         static int apiPort;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
@@ -45,6 +46,8 @@ namespace Device
         public void Start()
         {
             Environment.SetEnvironmentVariable("HOME", DataFolder);
+            FenneTor.Resx.AppResource.Culture = null; // a new process: no language chosen yet, no alerts
+            PhoneScreen.Clear();
             Directory.CreateDirectory(Path.Combine(DataFolder, "Documents"));
             StartApi();
             Environment.SetEnvironmentVariable("FENNETOR_API_URL", Api.BaseUrl);
@@ -81,10 +84,12 @@ namespace Device
         public void Run(Action action)
         {
             Exception error = null;
+            var done = new ManualResetEventSlim();
             Looper.MainLooper.Post(() =>
             {
-                try { action(); } catch (Exception ex) { error = ex; }
+                try { action(); } catch (Exception ex) { error = ex; } finally { done.Set(); }
             });
+            done.Wait(60000);
             WaitIdle();
             if (error != null)
                 throw new InvalidOperationException(error.Message, error);
@@ -177,6 +182,7 @@ namespace Device
                     if (rest == "stop") { Api.Dispose(); Api = null; }
                     else StartApi();
                     break;
+                case "locale": Run(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo(rest)); break;
                 case "wait": WaitIdle(); break;
                 default: throw new ArgumentException("unknown command: " + verb + "\n" + Help);
             }

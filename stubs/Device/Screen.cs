@@ -196,10 +196,13 @@ namespace Device
                 {
                     if (e is ListView list)
                     {
-                        var row = Rows(list).FirstOrDefault(r => r.Index >= 0 && r.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
+                        var row = Rows(list).FirstOrDefault(r => (r.Index >= 0 || Tappable(r.Cell) != null) && r.Text.IndexOf(target, StringComparison.OrdinalIgnoreCase) >= 0);
                         if (row != null)
                         {
-                            list.NotifyRowTapped(Math.Max(row.Group, 0), row.Index, row.Cell);
+                            if (Tappable(row.Cell) is View view)
+                                Activate(view);
+                            else
+                                list.NotifyRowTapped(Math.Max(row.Group, 0), row.Index, row.Cell);
                             return;
                         }
                         continue;
@@ -214,6 +217,10 @@ namespace Device
             }
             throw new InvalidOperationException($"nothing to tap called '{target}'");
         }
+
+        /// <summary>A view in the row that takes taps itself (a finger on the row reaches it, not the list).</summary>
+        static View Tappable(Cell cell) => (cell as ViewCell)?.View is View v
+            ? Descendants(v).OfType<View>().FirstOrDefault(d => d.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) : null;
 
         /// <summary>Taps what a finger on this element reaches: the element or the nearest parent that takes taps.</summary>
         static bool Activate(Element e)
