@@ -54,6 +54,8 @@ namespace Device
             new Thread(() => Looper.MainLooper.Loop(stop.Token)) { IsBackground = true, Name = "main" }.Start();
             Run(() =>
             {
+                CrossPushNotification.Current = new PushNotificationImplementation();
+                PopupNavigation.Instance.PopAllAsync(false);
                 var droid = typeof(FenneTor.Droid.MainActivity).Assembly.GetTypes();
                 var application = (Android.App.Application)Activator.CreateInstance(
                     droid.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -81,10 +83,12 @@ namespace Device
         public void Run(Action action)
         {
             Exception error = null;
+            var done = new ManualResetEventSlim();
             Looper.MainLooper.Post(() =>
             {
-                try { action(); } catch (Exception ex) { error = ex; }
+                try { action(); } catch (Exception ex) { error = ex; } finally { done.Set(); }
             });
+            done.Wait(60000);
             WaitIdle();
             if (error != null)
                 throw new InvalidOperationException(error.Message, error);

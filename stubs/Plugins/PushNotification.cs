@@ -43,7 +43,8 @@ namespace Plugin.PushNotification
 
     public static class CrossPushNotification
     {
-        public static IPushNotification Current { get; } = new PushNotificationImplementation();
+        /// <summary>The phone sets a fresh one on each start, as a new process would have.</summary>
+        public static IPushNotification Current { get; set; } = new PushNotificationImplementation();
     }
 
     /// <summary>Each Raise method runs the handlers on the caller's thread, as the plugin does.</summary>

@@ -47,6 +47,9 @@ namespace SmartServiceApi
         /// <summary>Requests being served right now.</summary>
         public int InFlight => Volatile.Read(ref inFlight);
 
+        /// <summary>The push registration stored for a phone's device id, or null (nothing in the API reads it back).</summary>
+        public JObject PushRegistration(string deviceId) { lock (gate) return pushRegistrations.TryGetValue(deviceId, out var r) ? r : null; }
+
         /// <summary>Port 0 takes a free port; a restart passes the port it had, so the app's address stays valid.</summary>
         public static ApiServer Start(string dataFile = null, int port = 0) =>
             new ApiServer(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location), "data.json"), port);

@@ -676,7 +676,7 @@ namespace FenneTor.ViewModels
 
             // Coming back from the section or graph pages keeps the data already loaded, without
             // downloading it again.
-            if (currentView != ActiveView.Sections && currentView != ActiveView.Graphs)
+            if (parameters.GetNavigationMode() == NavigationMode.New || (currentView != ActiveView.Sections && currentView != ActiveView.Graphs))
             {
                 await UpdateDeviceDetails();
             }
