@@ -57,6 +57,8 @@ namespace Device
             new Thread(() => Looper.MainLooper.Loop(stop.Token)) { IsBackground = true, Name = "main" }.Start();
             Run(() =>
             {
+                CrossPushNotification.Current = new PushNotificationImplementation();
+                PopupNavigation.Instance.PopAllAsync(false);
                 var droid = typeof(FenneTor.Droid.MainActivity).Assembly.GetTypes();
                 var application = (Android.App.Application)Activator.CreateInstance(
                     droid.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
