@@ -54,6 +54,7 @@ namespace Device
             new Thread(() => Looper.MainLooper.Loop(stop.Token)) { IsBackground = true, Name = "main" }.Start();
             Run(() =>
             {
+                PopupNavigation.Instance.PopAllAsync(false); // a new phone shows no popups of the last one
                 var droid = typeof(FenneTor.Droid.MainActivity).Assembly.GetTypes();
                 var application = (Android.App.Application)Activator.CreateInstance(
                     droid.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);

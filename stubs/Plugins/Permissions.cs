@@ -41,14 +41,17 @@ namespace Plugin.Permissions
 
     public class PermissionsImplementation : IPermissions
     {
-        readonly Dictionary<Permission, PermissionStatus> statuses = new Dictionary<Permission, PermissionStatus>();
+        // Kept per phone (its data folder): a new phone has granted nothing yet.
+        readonly Dictionary<string, PermissionStatus> statuses = new Dictionary<string, PermissionStatus>();
+
+        static string Key(Permission permission) => Environment.GetEnvironmentVariable("HOME") + "|" + permission;
 
         public static PermissionsImplementation Current => (PermissionsImplementation)CrossPermissions.Current;
 
         public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
         {
             lock (statuses)
-                return Task.FromResult(statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Unknown);
+                return Task.FromResult(statuses.TryGetValue(Key(permission), out var status) ? status : PermissionStatus.Unknown);
         }
 
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
@@ -57,7 +60,7 @@ namespace Plugin.Permissions
             lock (statuses)
             {
                 foreach (var permission in permissions)
-                    results[permission] = statuses[permission] = PermissionStatus.Granted;
+                    results[permission] = statuses[Key(permission)] = PermissionStatus.Granted;
             }
             return Task.FromResult(results);
         }
