@@ -23,7 +23,8 @@ namespace Xamarin.Forms.Platform.Android
                     ShowTopPage();
             };
             application.ModalPushed += (sender, e) => ShowTopPage();
-            application.ModalPopped += (sender, e) => ShowTopPage();
+            // As after Android's pop animation: the page below appears once the popping code has run on.
+            application.ModalPopped += (sender, e) => Device.BeginInvokeOnMainThread(ShowTopPage);
             application.SendStart();
             ShowTopPage();
         }

@@ -45,6 +45,7 @@ namespace Device
         public void Start()
         {
             Environment.SetEnvironmentVariable("HOME", DataFolder);
+            FenneTor.Resx.AppResource.Culture = null; // a new process: no language chosen yet
             Directory.CreateDirectory(Path.Combine(DataFolder, "Documents"));
             StartApi();
             Environment.SetEnvironmentVariable("FENNETOR_API_URL", Api.BaseUrl);
@@ -81,11 +82,15 @@ namespace Device
         public void Run(Action action)
         {
             Exception error = null;
+            bool ran = false;
             Looper.MainLooper.Post(() =>
             {
                 try { action(); } catch (Exception ex) { error = ex; }
+                ran = true;
             });
             WaitIdle();
+            if (!ran && SpinWait.SpinUntil(() => ran, 60000))
+                WaitIdle();
             if (error != null)
                 throw new InvalidOperationException(error.Message, error);
         }
@@ -144,11 +149,11 @@ namespace Device
             string verb = space < 0 ? line : line.Substring(0, space);
             string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
             string left = rest, right = null;
-            int eq = rest.IndexOf(" = ", StringComparison.Ordinal);
+            int eq = (rest + " ").IndexOf(" = ", StringComparison.Ordinal);
             if (eq >= 0)
             {
                 left = rest.Substring(0, eq).Trim();
-                right = rest.Substring(eq + 3);
+                right = (rest + " ").Substring(eq + 3).TrimEnd();
             }
             switch (verb)
             {

@@ -28,7 +28,7 @@ namespace FenneTor.Tests
         {
             if (Phone.Screen().Contains("TermOfUseDialogPage"))
                 Phone.Do("tap ACCEPT");
-            Phone.Do("tap Sign In");
+            Phone.Do("tap SignInBtn");
             Phone.Do("type email = " + email);
             Phone.Do("type password = " + password);
             return Phone.Do("tap Sign in");

@@ -117,6 +117,7 @@ namespace FenneTor.ViewModels
             // keeps the list already loaded.
             if (App.Instance.SearchResults == null)
             {
+                ResetList();
                 await Refresh("", "", App.Instance.SelectedTenant, ResultsPageSize, ResultsPageStartIndex);
                 SelectedItem = null;
             }
