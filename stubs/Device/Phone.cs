@@ -54,7 +54,6 @@ namespace Device
             SignIn.SignInService.Register();
             HttpWatch.Start();
             Xamarin.Essentials.Connectivity.NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
-            FenneTor.Resx.AppResource.Culture = null; // a new process starts in the device's language
             new Thread(() => Looper.MainLooper.Loop(stop.Token)) { IsBackground = true, Name = "main" }.Start();
             Run(() =>
             {
