@@ -144,11 +144,11 @@ namespace Device
             string verb = space < 0 ? line : line.Substring(0, space);
             string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
             string left = rest, right = null;
-            int eq = rest.IndexOf(" = ", StringComparison.Ordinal);
+            int eq = (rest + " ").IndexOf(" = ", StringComparison.Ordinal);
             if (eq >= 0)
             {
                 left = rest.Substring(0, eq).Trim();
-                right = rest.Substring(eq + 3);
+                right = rest.Substring(Math.Min(eq + 3, rest.Length));
             }
             switch (verb)
             {

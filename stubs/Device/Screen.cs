@@ -69,7 +69,7 @@ namespace Device
                     return ai.IsRunning ? "(busy)" : null;
                 case WebView w:
                     return "web: " + (w.Source as UrlWebViewSource)?.Url;
-                case Image i when i.StyleId != null:
+                case Image i when i.StyleId != null || !i.BackgroundColor.IsDefault:
                     return $"{Name(i)}image {(i.Source as FileImageSource)?.File} {Hex(i.BackgroundColor)}";
                 case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && !string.IsNullOrEmpty(v.StyleId):
                     return $"[{v.StyleId}]";
@@ -208,7 +208,7 @@ namespace Device
                         return;
                     if (!Matches(e, target) && !(e is View && Flatten(e) == target))
                         continue;
-                    if (Activate(e))
+                    if (Activate(e) || (e is View v && Overlay(v) is View top && Activate(top)))
                         return;
                 }
             }
@@ -245,6 +245,13 @@ namespace Device
             }
             return false;
         }
+
+        /// <summary>The topmost later sibling in the same grid cell that takes taps (a transparent view laid over it).</summary>
+        static View Overlay(View v) => (v.Parent as Grid)?.Children.SkipWhile(c => c != v).Skip(1).LastOrDefault(c => c.IsVisible
+            && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && Covers(Grid.GetRow(c), Grid.GetRowSpan(c), Grid.GetRow(v))
+            && Covers(Grid.GetColumn(c), Grid.GetColumnSpan(c), Grid.GetColumn(v)));
+
+        static bool Covers(int start, int span, int at) => start <= at && at < start + span;
 
         /// <summary>Rows of the item views that are not a Xamarin.Forms ListView (Syncfusion's list view).</summary>
         static bool TapRow(Element e, string target)

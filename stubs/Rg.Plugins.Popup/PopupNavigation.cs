@@ -31,7 +31,8 @@ namespace Rg.Plugins.Popup.Services
         public static IPopupNavigation Instance => _instance;
     }
 
-    /// <summary>Every call runs on the caller's thread and completes at once (nothing is drawn, so nothing animates).</summary>
+    /// <summary>Every call runs on the caller's thread (nothing is drawn, so nothing animates); as the platform's view add and
+    /// remove do, it completes on a later turn of the main loop.</summary>
     internal sealed class PopupNavigationImpl : IPopupNavigation
     {
         readonly List<PopupPage> _popupStack = new List<PopupPage>();
@@ -45,6 +46,7 @@ namespace Rg.Plugins.Popup.Services
             _popupStack.Add(page);
             page.Parent = Application.Current;
             page.SendAppearing();
+            await Task.Yield();
         }
 
         public async Task PopAsync(bool animate = true)
@@ -52,12 +54,14 @@ namespace Rg.Plugins.Popup.Services
             if (_popupStack.Count == 0)
                 throw new IndexOutOfRangeException("There is not page in PopupStack");
             Remove(_popupStack[_popupStack.Count - 1]);
+            await Task.Yield();
         }
 
         public async Task PopAllAsync(bool animate = true)
         {
             while (_popupStack.Count > 0)
                 Remove(_popupStack[_popupStack.Count - 1]);
+            await Task.Yield();
         }
 
         public async Task RemovePageAsync(PopupPage page, bool animate = true)
@@ -65,6 +69,7 @@ namespace Rg.Plugins.Popup.Services
             if (!_popupStack.Contains(page))
                 throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
             Remove(page);
+            await Task.Yield();
         }
 
         void Remove(PopupPage page)
