@@ -155,7 +155,7 @@ namespace Device
             if (eq >= 0)
             {
                 left = rest.Substring(0, eq).Trim();
-                right = (rest + " ").Substring(eq + 3).TrimEnd();
+                right = rest.Substring(Math.Min(eq + 3, rest.Length));
             }
             switch (verb)
             {
