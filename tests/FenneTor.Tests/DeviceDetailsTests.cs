@@ -84,11 +84,11 @@ namespace FenneTor.Tests
             Assert.Contains("[Device(2)]", screen);
             Assert.Contains("[Threshold(1)]", screen);
             Assert.Contains("[Diagnostics(1)]", screen);
-            Assert.Contains("| Compressor A1 Overload", screen);
-            Assert.Contains("| Loss of Chilled Water Flow", screen);
+            Assert.Contains("Compressor A1 Overload  ", screen);
+            Assert.Contains("Loss of Chilled Water Flow  ", screen);
             screen = Phone.Do("tap Threshold(1)");
-            Assert.Contains("| Leaving Chilled Water Temp", screen);
-            Assert.DoesNotContain("| Compressor A1 Overload", screen);
+            Assert.Contains("Leaving Chilled Water Temp  ", screen);
+            Assert.DoesNotContain("Compressor A1 Overload  ", screen);
             Phone.Do("tap OK");
 
             screen = Phone.Do("tap Alarms / Alerts History");
