@@ -44,6 +44,15 @@ namespace Android.App
             Looper.MainLooper.Post(answer);
         }
 
+        /// <summary>A new process: no alerts waiting and no output yet.</summary>
+        public static void Clear()
+        {
+            lock (alerts)
+                alerts.Clear();
+            lock (Log)
+                Log.Clear();
+        }
+
         static bool Same(string text, string button) => button != null && string.Equals(text, button, StringComparison.OrdinalIgnoreCase);
 
         internal static void Attach()

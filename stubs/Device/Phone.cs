@@ -31,7 +31,7 @@ namespace Device
         static int apiPort;
         readonly CancellationTokenSource stop = new CancellationTokenSource();
         Activity activity;
-        int seen;
+        int seen, poolFloor = PoolBusy();
 
         public string DataFolder { get; }
         public ApiServer Api { get; private set; }
@@ -45,6 +45,8 @@ namespace Device
         public void Start()
         {
             Environment.SetEnvironmentVariable("HOME", DataFolder);
+            FenneTor.Resx.AppResource.Culture = null; // a new process: no language chosen yet, no alerts
+            PhoneScreen.Clear();
             Directory.CreateDirectory(Path.Combine(DataFolder, "Documents"));
             StartApi();
             Environment.SetEnvironmentVariable("FENNETOR_API_URL", Api.BaseUrl);
@@ -54,6 +56,7 @@ namespace Device
             new Thread(() => Looper.MainLooper.Loop(stop.Token)) { IsBackground = true, Name = "main" }.Start();
             Run(() =>
             {
+                PopupNavigation.Instance.PopAllAsync(false); // a new phone shows no popups of the last one
                 var droid = typeof(FenneTor.Droid.MainActivity).Assembly.GetTypes();
                 var application = (Android.App.Application)Activator.CreateInstance(
                     droid.First(t => t.GetCustomAttribute<ApplicationAttribute>() != null), IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -97,19 +100,30 @@ namespace Device
             return result;
         }
 
-        /// <summary>Idle: nothing queued on the main thread and no HTTP request under way, for a short while.</summary>
+        /// <summary>Idle: nothing queued on the main thread, no background work and no HTTP request under way, for a short while.</summary>
         public void WaitIdle(int timeoutMs = 15000)
         {
             var clock = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
-                if (!Looper.MainLooper.IsIdle || HttpWatch.InFlight > 0 || (Api?.InFlight ?? 0) > 0 || SignIn.SignInService.InFlight > 0)
+                int busy = PoolBusy();
+                poolFloor = Math.Min(poolFloor, busy);
+                if (!Looper.MainLooper.IsIdle || HttpWatch.InFlight > 0 || (Api?.InFlight ?? 0) > 0 || SignIn.SignInService.InFlight > 0 || busy > poolFloor)
                     quiet.Restart();
                 else if (quiet.ElapsedMilliseconds > 150)
                     return;
                 Thread.Sleep(5);
             }
+        }
+
+        /// <summary>Thread-pool threads at work and work items waiting for one: the app's Task.Run and MSAL's steps above the
+        /// fewest seen (a test runner holds some threads all along).</summary>
+        static int PoolBusy()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available + (int)ThreadPool.PendingWorkItemCount;
         }
 
         /// <summary>Waits (on the phone's loop) until the screen holds the text.</summary>

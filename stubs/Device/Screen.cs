@@ -62,7 +62,7 @@ namespace Device
                 case Editor ed:
                     return $"<{Name(ed)}{ed.Text}>";
                 case Picker p:
-                    return $"{{{Name(p)}{p.SelectedItem ?? (p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "-")} of {string.Join(", ", p.Items)}}}";
+                    return $"{{{Name(p)}{(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : p.SelectedItem ?? "-")} of {string.Join(", ", p.Items)}}}";
                 case Switch sw:
                     return $"({Name(sw)}{(sw.IsToggled ? "on" : "off")})";
                 case ActivityIndicator ai:

@@ -71,11 +71,11 @@ namespace FenneTor.Views
 
         private void OnMobileTextChanged(object sender, TextChangedEventArgs e)
         {
-            var userNumber = MobileEntry.Text;
+            var userNumber = ((Entry)sender).Text;
             var pattern = Constants.PhoneFormatRegex;
             // An empty entry keeps whatever color it had last, so a cleared invalid number can
             // stay red.
-            if (!string.IsNullOrEmpty(MobileEntry.Text))
+            if (!string.IsNullOrEmpty(userNumber))
             {
                 if (Regex.IsMatch(userNumber, pattern))
                 {
