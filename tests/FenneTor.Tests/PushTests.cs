@@ -56,7 +56,8 @@ namespace FenneTor.Tests
                 ("wait", "=== DeviceDetailsPage", "102", "NWE-19XR-0102"),
                 ("back", "=== GraphsPage", "", ""), ("back", "=== DeviceDetailsPage", "", ""), ("back", "=== SectionsPage", "", ""),
                 ("back", "=== DeviceDetailsPage", "", ""), ("back", "=== MainPage", "", ""),
-                ("tap password", "=== ScanPage", "201", "NWW-19XR-0201") })
+                ("tap password", "=== ScanPage", "201", "NWW-19XR-0201"), ("back", "=== ScanPage", "", ""), ("back", "=== MainPage", "", ""),
+                ("tap settings", "=== SettingsPage", "102", "NWE-19XR-0102") })
             {
                 Open(tap, page);
                 if (id == "")
