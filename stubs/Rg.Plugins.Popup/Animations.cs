@@ -1,8 +1,6 @@
-// Stand-in for Rg.Plugins.Popup 1.x: the animation contract popups name, one stock animation and the INavigation extension.
+// Stand-in for Rg.Plugins.Popup 1.x: the animation contract popups name.
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Interfaces.Animations;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Interfaces.Animations
@@ -19,39 +17,17 @@ namespace Rg.Plugins.Popup.Interfaces.Animations
     }
 }
 
+// The app imports these two namespaces and uses nothing from them.
 namespace Rg.Plugins.Popup.Animations
 {
-    public class FadeAnimation : IPopupAnimation
+    internal static class Namespace
     {
-        public void Preparing(View content, PopupPage page)
-        {
-            page.Opacity = 0;
-        }
-
-        public void Disposing(View content, PopupPage page)
-        {
-            page.Opacity = 1;
-        }
-
-        public Task Appearing(View content, PopupPage page)
-        {
-            return page.FadeTo(1);
-        }
-
-        public Task Disappearing(View content, PopupPage page)
-        {
-            return page.FadeTo(0);
-        }
     }
 }
 
 namespace Rg.Plugins.Popup.Extensions
 {
-    public static class NavigationExtension
+    internal static class Namespace
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
     }
 }
