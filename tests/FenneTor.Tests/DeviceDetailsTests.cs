@@ -11,8 +11,7 @@ namespace FenneTor.Tests
 
         string Open(string email, string password, string serial)
         {
-            SignIn(email, password);
-            Assert.True(Phone.WaitFor("=== MainPage", 30000));
+            SignedIn(email, password);
             return Show(serial);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using Device;
+using Xunit;
 
 namespace FenneTor.Tests
 {
@@ -32,6 +33,13 @@ namespace FenneTor.Tests
             Phone.Do("type email = " + email);
             Phone.Do("type password = " + password);
             return Phone.Do("tap Sign in");
+        }
+
+        /// <summary>Signs in and waits for the dashboard (MSAL finishes off the main thread).</summary>
+        protected void SignedIn(string email = "alice@vendor.example", string password = "Alice#2024")
+        {
+            SignIn(email, password);
+            Assert.True(Phone.WaitFor("=== MainPage", 60000), Phone.Screen());
         }
 
         public void Dispose() => Phone.Dispose();

@@ -9,22 +9,10 @@ namespace FenneTor.Tests
     {
         const string AliceOid = "11111111-0000-0000-0000-000000000001";
 
-        // MSAL works off the main thread, so each step waits for its screen.
-        internal static void SignInAlice(Device.Phone phone)
-        {
-            phone.Do("tap ACCEPT");
-            phone.Do("tap Sign In");
-            Assert.True(phone.WaitFor("<email:", 60000), phone.Screen());
-            phone.Do("type email = alice@vendor.example");
-            phone.Do("type password = Alice#2024");
-            phone.Do("tap Sign in");
-            Assert.True(phone.WaitFor("=== MainPage", 60000));
-        }
-
         [Fact]
         public void StorageKeepsFilesInTheDocumentsFolderAndTheSignInInTheProperties()
         {
-            SignInAlice(Phone);
+            SignedIn();
             var storage = Phone.OnMain(() => App.Instance.StorageService);
             var documents = Path.Combine(Phone.DataFolder, "Documents");
             Phone.OnMain(() => storage.SaveAsync("notes.txt", "first")).Wait();
@@ -82,7 +70,7 @@ namespace FenneTor.Tests
         [Fact]
         public void DeviceNotFoundComposesAMailToSupport()
         {
-            SignInAlice(Phone);
+            SignedIn();
             var vm = (MainPageViewModel)Phone.CurrentPage.BindingContext;
             Phone.Run(() => vm.EmailSupport("NWE-99XX-0999"));
             var screen = Phone.Screen();

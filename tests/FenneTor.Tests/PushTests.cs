@@ -6,9 +6,9 @@ namespace FenneTor.Tests
 {
     public class PushTests : PhoneTest
     {
-        void SignedIn()
+        void SignedInWithDevices()
         {
-            SignIn("alice@vendor.example", "Alice#2024");
+            SignedIn();
             Assert.True(Phone.WaitFor("NWE-30XA-0101", 60000));
         }
 
@@ -28,7 +28,7 @@ namespace FenneTor.Tests
             Assert.Null(Phone.Api.PushRegistration(deviceId));
             Assert.Null(App.Instance.UserDevice.refreshToken);
 
-            SignedIn();
+            SignedInWithDevices();
             Assert.Equal("EARLY", (string)Phone.Api.PushRegistration(deviceId)["DeviceToken"]);
             Phone.Do("token NEWTOKEN");
             var reg = Phone.Api.PushRegistration(deviceId);
@@ -39,7 +39,7 @@ namespace FenneTor.Tests
         [Fact]
         public void ReceivedNotificationShowsAlertOnEachPageAndViewOpensItsDevice()
         {
-            SignedIn();
+            SignedInWithDevices();
             Assert.DoesNotContain("popup", Phone.Do("push Alarm|no device|"));
             var data = new Dictionary<string, object> { ["title"] = "Alarm 201", ["body"] = "Pump trip", ["subtitle"] = "12/14 11:00", ["BusinessKey"] = "K1", ["DeviceId"] = "201" };
             Phone.Run(() => ((PushNotificationImplementation)CrossPushNotification.Current).RaiseNotificationReceived(data));
@@ -73,7 +73,7 @@ namespace FenneTor.Tests
         {
             Phone.Do("tap ACCEPT");
             Assert.DoesNotContain("popup", Phone.Do("tray Alarm|Compressor trip|102"));
-            SignedIn();
+            SignedInWithDevices();
             Assert.True(Phone.WaitFor("Compressor trip", 30000));
             var screen = Phone.Screen();
             Assert.Contains("=== MainPage", screen);

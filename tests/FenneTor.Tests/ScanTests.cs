@@ -16,7 +16,7 @@ namespace FenneTor.Tests
         [Fact]
         public void ScannedOrTypedCodeShowsTheApisPassword()
         {
-            PlatformTests.SignInAlice(Phone);
+            SignedIn();
             Assert.Equal(PermissionStatus.Unknown, Camera());
             Phone.Do("tap password");
             Assert.True(Phone.WaitFor("=== ScanPage"));

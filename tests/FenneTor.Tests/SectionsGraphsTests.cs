@@ -16,8 +16,7 @@ namespace FenneTor.Tests
         /// <summary>Signs in, opens the device and taps its sections button; returns the sections screen.</summary>
         string OpenSections(string email, string password, string serial, string sectionsButton)
         {
-            SignIn(email, password);
-            Assert.True(Phone.WaitFor("=== MainPage", 60000));
+            SignedIn(email, password);
             Phone.Do("tap " + serial);
             Assert.True(Phone.WaitFor("[" + sectionsButton + "]", 30000));
             Phone.Do("tap " + sectionsButton);

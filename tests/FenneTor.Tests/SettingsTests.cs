@@ -12,8 +12,7 @@ namespace FenneTor.Tests
         /// <summary>Signs in, waits for the dashboard and taps the settings image button.</summary>
         string OpenSettings(string email, string password)
         {
-            SignIn(email, password);
-            Assert.True(Phone.WaitFor("=== MainPage", 60000));
+            SignedIn(email, password);
             return Phone.Do("tap settings");
         }
 
