@@ -58,7 +58,8 @@ namespace FenneTor.Tests
         public void MetricChineseUserGetsConvertedValuesAndOnlyThePasswordsHerPermissionsAllow()
         {
             var screen = Open("li.wei@vendor.example", "LiWei#2024", "NWW-30XA-0203");
-            Assert.Contains("7.5°C", screen);
+            Assert.Contains("7.5°C\n          0 - 15.56", screen.Replace("\r", ""));
+            Assert.Contains("28.94°C\n          0 - 37.78", screen.Replace("\r", ""));
             Assert.Contains("| 性能指数     0.18kW/kW", screen);
             Assert.Contains("| 机组容量     1582.58kW", screen);
             Assert.Matches(@"-?\d+(\.\d+)?°C\s+Shanghai", screen);

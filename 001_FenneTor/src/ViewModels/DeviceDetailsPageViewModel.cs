@@ -875,7 +875,7 @@ namespace FenneTor.ViewModels
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm.Name, fm.Units, fm.MaxValLimit);
+                                        UnitObj converted = UpdateMetric(fm.Name, gaugableMetrics[i].Units, fm.MaxValLimit);
                                         // The gauge maximum is the larger of the value and its
                                         // converted limit, so the needle never goes past the end.
                                         // A limit of zero or less falls back to "1". Example:
@@ -904,7 +904,7 @@ namespace FenneTor.ViewModels
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm1.Name, fm1.Units, fm1.MaxValLimit);
+                                        UnitObj converted = UpdateMetric(fm1.Name, gaugableMetrics[i].Units, fm1.MaxValLimit);
                                         fm1.MaxValLimit = Convert.ToDouble(fm1.Val) > Convert.ToDouble(converted.Value) ? fm1.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
                                     }
 
@@ -928,7 +928,7 @@ namespace FenneTor.ViewModels
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm2.Name, fm2.Units, fm2.MaxValLimit);
+                                        UnitObj converted = UpdateMetric(fm2.Name, gaugableMetrics[i].Units, fm2.MaxValLimit);
                                         fm2.MaxValLimit = Convert.ToDouble(fm2.Val) > Convert.ToDouble(converted.Value) ? fm2.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
                                     }
 
