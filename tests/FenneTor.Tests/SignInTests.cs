@@ -1,3 +1,4 @@
+using FenneTor.Resx;
 using FenneTor.ViewModels;
 using Xamarin.Forms;
 using Xunit;
@@ -53,6 +54,25 @@ namespace FenneTor.Tests
             Assert.Contains(message, SignIn(email, password));
             Assert.Contains("=== " + page, Phone.Do("tap OK"));
             Assert.Equal(!online, Phone.OnMain(() => App.AuthenticationProvider.AccessToken != null));
+        }
+
+        [Fact]
+        public void FailedStatusCheckSaysSoAndKeepsTheLoginPage()
+        {
+            Phone.Do("api stop");
+            Assert.Contains($"*** alert: {AppResource.Error} | {AppResource.TryLater}", SignIn("li.wei@vendor.example", "LiWei#2024"));
+            Assert.Contains("=== LoginPage", Phone.Do("tap OK"));
+        }
+
+        [Fact]
+        public void NextUserGetsTheirOwnDevicesAfterASignInThatDidNotReachTheDashboard()
+        {
+            Phone.Do("network off");
+            SignIn("li.wei@vendor.example", "LiWei#2024");
+            Phone.Do("tap OK");
+            Phone.Do("network on");
+            SignedIn();
+            Assert.True(Phone.WaitFor("NWE-19XR-0102", 30000), Phone.Screen());
         }
 
         [Fact]

@@ -75,14 +75,14 @@ namespace FenneTor
         }
 
         /// <summary>
-        /// Renews the token of the cached account; SignedInState tells the outcome.
+        /// Renews the token of the account that signed in last; SignedInState tells the outcome.
         /// </summary>
         public async Task LoginSilentAsync()
         {
             try
             {
                 var accounts = await publicClientApp.GetAccountsAsync();
-                UpdateUserInfo(await publicClientApp.AcquireTokenSilent(Constants.Scopes, accounts.FirstOrDefault()).ExecuteAsync());
+                UpdateUserInfo(await publicClientApp.AcquireTokenSilent(Constants.Scopes, authResult?.Account ?? accounts.FirstOrDefault()).ExecuteAsync());
             }
             catch (Exception)
             {

@@ -63,7 +63,8 @@ namespace FenneTor
 
         public async Task<UserState> CheckUserActive(string email, string userToken)
         {
-            return await Get<UserState>(string.Format(Constants.REST_URL_USER_CHECK, email, userToken));
+            // A failed request answers a state with no status, which the login page reads as a failed check.
+            return await Get<UserState>(string.Format(Constants.REST_URL_USER_CHECK, email, userToken)) ?? new UserState();
         }
 
         public async Task<bool> UpdateUserPreference(string login, string name, string email, string language, string units, string mobile)
