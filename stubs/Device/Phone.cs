@@ -37,6 +37,20 @@ namespace Device
         public string DataFolder { get; }
         public ApiServer Api { get; private set; }
 
+        /// <summary>Stands in for Android's runtime, where a culture that code sets on a thread stays that thread's culture
+        /// until code sets another. .NET keeps it in CultureInfo's AsyncLocal holders and puts the previous one back when the
+        /// ExecutionContext switches (an async method returns, a continuation runs); these holders write the thread's
+        /// culture only when code sets it.</summary>
+        static Phone()
+        {
+            foreach (var (holder, current) in new[] { ("s_asyncLocalCurrentCulture", "s_currentThreadCulture"), ("s_asyncLocalCurrentUICulture", "s_currentThreadUICulture") })
+            {
+                var field = typeof(CultureInfo).GetField(current, BindingFlags.NonPublic | BindingFlags.Static);
+                typeof(CultureInfo).GetField(holder, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null,
+                    new AsyncLocal<CultureInfo>(args => { if (!args.ThreadContextChanged) field.SetValue(null, args.CurrentValue); }));
+            }
+        }
+
         public Phone(string dataFolder = null)
         {
             DataFolder = Path.GetFullPath(dataFolder ?? Path.Combine(Path.GetTempPath(), "fennetor-" + Guid.NewGuid().ToString("N")));

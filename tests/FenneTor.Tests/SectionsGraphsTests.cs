@@ -97,7 +97,6 @@ namespace FenneTor.Tests
         [Fact]
         public void ChineseMetricUserSeesSectionsAndGraphsInHerLanguageAndUnits()
         {
-            Phone.Do("locale zh-CN");
             var screen = OpenSections("li.wei@vendor.example", "LiWei#2024", "NWW-19XR-0201", "部件详情");
             Assert.Contains("| # 蒸发器", screen);
             screen = Phone.Do("tap 蒸发器");
