@@ -38,14 +38,16 @@ namespace Plugin.Permissions
 
 namespace Plugin.PushNotification
 {
-    /// <summary>Firebase messaging as the phone plays it: a new token on Initialize, push data in a tapped notification's intent.</summary>
+    /// <summary>Firebase messaging as the phone plays it: a token issued on Initialize when the phone has none yet or a reset
+    /// is asked (else the kept one stays), push data in a tapped notification's intent.</summary>
     public static class PushNotificationManager
     {
         static PushNotificationImplementation Implementation => (PushNotificationImplementation)CrossPushNotification.Current;
 
         public static void Initialize(Context context, bool resetToken)
         {
-            Implementation.RaiseTokenRefresh(Guid.NewGuid().ToString());
+            if (resetToken || Implementation.Token == null)
+                Implementation.RaiseTokenRefresh(Guid.NewGuid().ToString());
         }
 
         public static void ProcessIntent(Activity activity, Intent intent, bool enableDelayedResponse = true)

@@ -85,7 +85,7 @@ namespace Device
 
         void StartApi()
         {
-            Api = ApiServer.Start(null, apiPort);
+            Api = ApiServer.Start(null, apiPort, Path.Combine(DataFolder, "ApiStore.json"));
             apiPort = new Uri(Api.BaseUrl).Port;
         }
 

@@ -1,5 +1,8 @@
-// Stand-in for Plugin.PushNotification (cross-platform part): the phone delivers the token and the messages.
+// Stand-in for Plugin.PushNotification (cross-platform part): the phone delivers the token and the messages; the token is
+// kept in the phone's data folder, as Firebase keeps it across starts.
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Plugin.PushNotification
 {
@@ -50,7 +53,9 @@ namespace Plugin.PushNotification
     /// <summary>Each Raise method runs the handlers on the caller's thread, as the plugin does.</summary>
     public class PushNotificationImplementation : IPushNotification
     {
-        public string Token { get; private set; }
+        static string TokenFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PushToken.txt");
+
+        public string Token { get; private set; } = File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : null;
 
         public event PushNotificationTokenEventHandler OnTokenRefresh;
 
@@ -61,6 +66,7 @@ namespace Plugin.PushNotification
         public void RaiseTokenRefresh(string token)
         {
             Token = token;
+            File.WriteAllText(TokenFile, token);
             OnTokenRefresh?.Invoke(this, new PushNotificationTokenEventArgs(token));
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the app's REST API (auth, search, device, notification, password, weather, image and identity services):
-// a Kestrel server on 127.0.0.1 at a free port, started in-process, answering from data.json and what callers stored.
+// a Kestrel server on 127.0.0.1 at a free port, started in-process, answering from data.json and what callers stored
+// (kept in a store file, in the phone's data folder, when one is given).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,9 +35,8 @@ namespace SmartServiceApi
         readonly Data data;
         readonly List<Device> devices;
         readonly Dictionary<string, int> metricIds;
-        readonly Dictionary<string, JObject> notificationPrefs = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, JObject> pushRegistrations = new Dictionary<string, JObject>();
-        readonly Dictionary<string, JObject> userRegistrations = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        readonly Stored stored = new Stored();
+        readonly string storeFile;
         readonly object gate = new object();
         readonly WebApplication app;
         int inFlight;
@@ -48,15 +48,22 @@ namespace SmartServiceApi
         public int InFlight => Volatile.Read(ref inFlight);
 
         /// <summary>The push registration stored for a phone's device id, or null (nothing in the API reads it back).</summary>
-        public JObject PushRegistration(string deviceId) { lock (gate) return pushRegistrations.TryGetValue(deviceId, out var r) ? r : null; }
+        public JObject PushRegistration(string deviceId) { lock (gate) return stored.PushRegistrations.TryGetValue(deviceId, out var r) ? r : null; }
 
-        /// <summary>Port 0 takes a free port; a restart passes the port it had, so the app's address stays valid.</summary>
-        public static ApiServer Start(string dataFile = null, int port = 0) =>
-            new ApiServer(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location), "data.json"), port);
+        /// <summary>Port 0 takes a free port; a restart passes the port it had, so the app's address stays valid. A store file
+        /// keeps what callers stored and is read back on the next start.</summary>
+        public static ApiServer Start(string dataFile = null, int port = 0, string storeFile = null) =>
+            new ApiServer(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(ApiServer).Assembly.Location), "data.json"), port, storeFile);
 
-        ApiServer(string dataFile, int port)
+        ApiServer(string dataFile, int port, string storeFile)
         {
             data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(dataFile));
+            this.storeFile = storeFile;
+            if (storeFile != null && File.Exists(storeFile))
+                JsonConvert.PopulateObject(File.ReadAllText(storeFile), stored);
+            foreach (var u in data.Users)
+                if (stored.Identities.TryGetValue(u.Identity.Login, out var identity))
+                    u.Identity = identity;
             devices = BuildDevices();
             metricIds = data.Metrics.Keys.Select((k, i) => (k, i)).ToDictionary(p => p.k, p => p.i + 1);
             var builder = WebApplication.CreateSlimBuilder();
@@ -289,6 +296,8 @@ namespace SmartServiceApi
                 identity.Name = c.Q("name");
             if (!string.IsNullOrEmpty(c.Q("email")))
                 identity.Email = c.Q("email");
+            stored.Identities[identity.Login] = identity;
+            Save();
             return true;
         }
 
@@ -298,7 +307,7 @@ namespace SmartServiceApi
             var d = VisibleSerial(c, c.Q("securable"));
             if (d == null)
                 return NotFound("Device " + c.Q("securable"));
-            if (notificationPrefs.TryGetValue(login + "|" + d.SerialNumber, out var saved))
+            if (stored.NotificationPrefs.TryGetValue(login + "|" + d.SerialNumber, out var saved))
                 return saved;
             var pref = (JObject)data.NotificationDefaults.DeepClone();
             pref["SubscribedEmail"] = FindUser(login)?.Identity.Email ?? login;
@@ -315,7 +324,8 @@ namespace SmartServiceApi
             var d = VisibleSerial(c, (string)pref["BusinessKey"]);
             if (d == null)
                 return NotFound("Device " + pref["BusinessKey"]);
-            notificationPrefs[pref["LoginEmail"] + "|" + d.SerialNumber] = pref;
+            stored.NotificationPrefs[pref["LoginEmail"] + "|" + d.SerialNumber] = pref;
+            Save();
             return true;
         }
 
@@ -517,11 +527,12 @@ namespace SmartServiceApi
             var deviceId = c.Q("DeviceId");
             if (string.IsNullOrEmpty(deviceId))
                 return new Err(400, "DeviceId is required.");
-            pushRegistrations[deviceId] = new JObject
+            stored.PushRegistrations[deviceId] = new JObject
             {
                 ["Login"] = c.User.Identity.Login, ["UserName"] = c.Q("UserName"), ["DeviceToken"] = c.Q("DeviceToken"),
                 ["DeviceType"] = c.Q("DeviceType"), ["OSVersion"] = c.Q("OSVersion")
             };
+            Save();
             return c.User.UserId;
         }
 
@@ -668,7 +679,7 @@ namespace SmartServiceApi
         {
             var email = c.R("email");
             var status = FindUser(email)?.Status ?? "newuser";
-            if (status == "newuser" && userRegistrations.ContainsKey(email))
+            if (status == "newuser" && stored.UserRegistrations.ContainsKey(email))
                 status = "pending";
             return new { status };
         }
@@ -686,10 +697,17 @@ namespace SmartServiceApi
             var u = FindUser(email);
             if (u != null && u.Status != "newuser")
                 return new Err(409, $"An account for {email} already exists ({u.Status}).");
-            if (userRegistrations.ContainsKey(email))
+            if (stored.UserRegistrations.ContainsKey(email))
                 return new Err(409, $"A registration for {email} is already waiting for approval.");
-            userRegistrations[email] = r;
+            stored.UserRegistrations[email] = r;
+            Save();
             return "";
+        }
+
+        void Save()
+        {
+            if (storeFile != null)
+                File.WriteAllText(storeFile, JsonConvert.SerializeObject(stored));
         }
 
         public void Dispose()

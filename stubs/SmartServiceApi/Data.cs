@@ -1,4 +1,6 @@
-// Stand-in for the app's REST API: the shape of data.json (users, tenants, metric catalog, devices, template, weather).
+// Stand-in for the app's REST API: the shape of data.json (users, tenants, metric catalog, devices, template, weather)
+// and of the store file (what callers stored).
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -17,6 +19,15 @@ namespace SmartServiceApi
         public List<Device> Devices;
         public Template Template;
         public Weather Weather;
+    }
+
+    /// <summary>What callers stored: identities by login (preferences), notification preferences, push and user registrations.</summary>
+    sealed class Stored
+    {
+        public Dictionary<string, Identity> Identities = new Dictionary<string, Identity>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, JObject> NotificationPrefs = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, JObject> PushRegistrations = new Dictionary<string, JObject>();
+        public Dictionary<string, JObject> UserRegistrations = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
     }
 
     sealed class User

@@ -37,6 +37,18 @@ namespace FenneTor.Tests
         }
 
         [Fact]
+        public void TokenIsKeptAcrossARestartAndRegisteredForTheNextUser()
+        {
+            SignedInWithDevices();
+            var deviceId = Phone.OnMain(() => (string)Xamarin.Forms.Application.Current.Properties["UniqueDeviceID"]);
+            var token = (string)Phone.Api.PushRegistration(deviceId)["DeviceToken"];
+            Restart();
+            SignedIn("li.wei@vendor.example", "LiWei#2024");
+            var reg = Phone.Api.PushRegistration(deviceId);
+            Assert.Equal("li.wei@vendor.example " + token, $"{reg["Login"]} {reg["DeviceToken"]}");
+        }
+
+        [Fact]
         public void ReceivedNotificationShowsAlertOnEachPageAndViewOpensItsDevice()
         {
             SignedInWithDevices();

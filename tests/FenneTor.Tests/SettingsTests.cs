@@ -54,6 +54,21 @@ namespace FenneTor.Tests
         }
 
         [Fact]
+        public void SavedPreferencesAreKeptByTheApiAcrossARestart()
+        {
+            OpenSettings("alice@vendor.example", "Alice#2024");
+            Phone.Do("pick LanguagePicker = Chinese");
+            Phone.Do("pick UnitsPicker = Metric");
+            Phone.Do("type MobileEntry = +14155550199");
+            Phone.Do("tap Save");
+            Restart();
+            var screen = OpenSettings("alice@vendor.example", "Alice#2024");
+            Assert.Contains("{UnitsPicker: Metric of Imperial, Metric}", screen);
+            Assert.Contains("{LanguagePicker: Chinese of English, Chinese}", screen);
+            Assert.Contains("<MobileEntry: +15555550123: +14155550199>", screen);
+        }
+
+        [Fact]
         public void MobileOutsideE164IsRefusedAndAnEmptyOneIsAccepted()
         {
             OpenSettings("alice@vendor.example", "Alice#2024");

@@ -18,8 +18,8 @@ namespace FenneTor.Droid
         public override void OnCreate()
         {
             base.OnCreate();
-            // true asks for a fresh push token on every start.
-            PushNotificationManager.Initialize(this, true);
+            // false keeps the push token across starts; a new one comes only when Firebase issues it.
+            PushNotificationManager.Initialize(this, false);
         }
     }
 }
