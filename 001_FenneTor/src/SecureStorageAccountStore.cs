@@ -58,10 +58,6 @@ namespace FenneTor
                 return;
             }
 
-            // The migration flag is set before copying, so a failure after this line is not
-            // retried.
-            await SecureStorage.SetAsync("XamarinAuthAccountStoreMigrated" + serviceId, "1");
-
             var existing = await FindAccountsForServiceAsync(serviceId);
             foreach (var account in accountStoreAccounts)
             {
@@ -73,6 +69,10 @@ namespace FenneTor
 
             var serializedAccounts = JsonConvert.SerializeObject(existing);
             await SecureStorage.SetAsync(serviceId, serializedAccounts);
+
+            // The migration flag is set only after the copy is stored, so a failed copy is tried
+            // again.
+            await SecureStorage.SetAsync("XamarinAuthAccountStoreMigrated" + serviceId, "1");
         }
     }
 }

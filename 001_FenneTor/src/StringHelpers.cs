@@ -14,9 +14,9 @@ namespace FenneTor
         /// </summary>
         public static string LastUpdatedString(DateTime timeStamp)
         {
-            var oLastUpdated = App.Instance.TimeStamp - DateTime.Now;
-            double timeSpan = oLastUpdated.TotalSeconds;
-            // The difference is in seconds, so the 1440 limit equals 24 minutes, not 24 hours.
+            var oLastUpdated = DateTime.Now - App.Instance.TimeStamp;
+            // The difference is in minutes, so the 1440 limit equals 24 hours.
+            double timeSpan = oLastUpdated.TotalMinutes;
             if (timeSpan <= 1440)
             {
                 return Resx.AppResource.dashboard_UpdatedToday+ " " + App.Instance.TimeStamp.ToString("h:mm tt");

@@ -12,23 +12,20 @@ namespace FenneTor
     public static class UnitsHelper
     {
 		/// <summary>
-		/// The static constructor starts loading but does not wait for it, so UnitsData can be null
-		/// briefly after first use.
+		/// The static constructor waits for the load (an embedded resource, read at once), so
+		/// UnitsData is set before first use.
 		/// </summary>
 		static UnitsHelper()
         {
             if(UnitsData == null)
             {
-                LoadUnitData();
+                LoadUnitData().Wait();
             }
         }
 
         public static UnitsConversionData UnitsData { get; set; }
 
-        /// <summary>
-        /// Async void: the caller cannot await this, and exceptions are not returned to the caller.
-        /// </summary>
-        public static async void LoadUnitData()
+        public static async Task LoadUnitData()
         {
             var isoMappingJson = await GetFormDetails("UnitsMap");
             UnitsData = ObjectExtensions.ConvertJsonStringToModel<UnitMapModel>(isoMappingJson).Units;

@@ -59,6 +59,8 @@ namespace Rg.Plugins.Popup.Services
 
         public async Task PopAllAsync(bool animate = true)
         {
+            if (_popupStack.Count == 0)
+                throw new IndexOutOfRangeException("There is not page in PopupStack");
             while (_popupStack.Count > 0)
                 Remove(_popupStack[_popupStack.Count - 1]);
             await Task.Yield();

@@ -36,6 +36,7 @@ namespace FenneTor.Tests
             Assert.Contains("image status #FF00AF41  55 Fruit St, Boston, MA 02114  NWE-30XA-0101  30XA-252", screen);
             Assert.Contains(Red, screen);
             Assert.Equal(100, Rows());
+            Assert.True(PageTellsItsChanges());
 
             int reload = 0, complete = 0;
             var subscriber = new object();

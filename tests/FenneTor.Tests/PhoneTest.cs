@@ -1,5 +1,6 @@
 using System;
 using Device;
+using Xamarin.Forms;
 using Xunit;
 
 namespace FenneTor.Tests
@@ -41,6 +42,15 @@ namespace FenneTor.Tests
             SignIn(email, password);
             Assert.True(Phone.WaitFor("=== MainPage", 60000), Phone.Screen());
         }
+
+        /// <summary>Whether the page on screen tells its listeners that one of its properties (its padding) changed.</summary>
+        protected bool PageTellsItsChanges() => Phone.OnMain(() =>
+        {
+            var told = false;
+            Phone.CurrentPage.PropertyChanged += (s, e) => told |= e.PropertyName == nameof(Page.Padding);
+            Phone.CurrentPage.Padding = new Thickness(1);
+            return told;
+        });
 
         public void Dispose() => Phone.Dispose();
     }

@@ -53,6 +53,17 @@ namespace FenneTor.Tests
             Phone.Do("tap OK");
             Phone.Do("network on");
 
+            Assert.True(PageTellsItsChanges());
+
+            // A push's View leads to the device; back on this page a scan works again.
+            Phone.Do("push Alarm|Pump trip|201");
+            Phone.Do("tap View");
+            Assert.True(Phone.WaitFor("NWW-19XR-0201", 30000));
+            Assert.Contains("=== ScanPage", Phone.Do("back"));
+            Phone.Do("qr ABCD12345");
+            Assert.True(Phone.WaitFor("AddDeviceDialog: " + ApiPassword("ABCD12345")));
+            Phone.Do("tap Retry");
+
             Phone.Do("tap back");
             Assert.True(Phone.WaitFor("=== MainPage"));
         }

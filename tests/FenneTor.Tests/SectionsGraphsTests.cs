@@ -44,6 +44,7 @@ namespace FenneTor.Tests
             Assert.Equal(new[] { "Evaporator", "Condenser", "Circuit A", "Circuit B", "Electrical", "General" }, keys.Select(k => k.Name));
             Assert.Equal(new[] { "#DF5031", "#FFAB00", "#DF5031", "#0093E5" }, keys.Take(4).Select(k => k.StatusIconColor));
             Assert.DoesNotContain("Compressor A1", screen);
+            Assert.True(PageTellsItsChanges());
 
             Phone.Do("tap Circuit A");
             screen = Phone.Do("tap Evaporator");
@@ -125,6 +126,7 @@ namespace FenneTor.Tests
             var charts = Phone.OnMain(() => Find<SfChart>(Phone.CurrentPage).Where(c => c.Series[0] is ColumnSeries).ToList());
             Assert.Equal(5, charts.Count);
             Assert.Equal(graph.GrpahsHistoricalDetails[4].HistoricalDetails.Select(p => p.dateTime.ToString("ddMMM", CultureInfo.InvariantCulture)), charts[4].PrimaryAxis.Labels);
+            Assert.True(PageTellsItsChanges());
             Assert.Contains("=== DeviceDetailsPage", Phone.Do("back"));
         }
     }

@@ -27,6 +27,7 @@ namespace FenneTor.Tests
             Assert.Contains("<MobileEntry: +15555550123: +8613800000002>", screen);
             Assert.Contains("(checkBox: unchecked)", screen);
             Assert.Contains("VersionLbl: 版本 1.0", screen);
+            Assert.True(PageTellsItsChanges());
         }
 
         [Fact]

@@ -84,6 +84,12 @@ namespace FenneTor.Tests
             screen = Phone.Do("tap Update Now");
             Assert.Contains("> intent: android.intent.action.VIEW https://play.vendor.example/", screen);
             Assert.Contains("=== LoginPage", screen);
+
+            // A second try without internet says so, and not what the first try's user info said.
+            Phone.Do("network off");
+            screen = SignIn("oldapp@vendor.example", "OldApp#2024");
+            Assert.Contains("--- popup NoInternetDialogPage", screen);
+            Assert.DoesNotContain("New Version", screen);
         }
 
         [Fact]
@@ -127,6 +133,9 @@ namespace FenneTor.Tests
             Phone.Do("tap Register");
             FillRegistration(true);
             Assert.Contains("A registration for nina@vendor.example is already waiting for approval.", Phone.Do("tap RegisterBtn"));
+            Phone.Do("tap OK");
+            Phone.Do("network off");
+            Assert.Contains("--- popup NoInternetDialogPage", Phone.Do("tap RegisterBtn"));
         }
 
         [Fact]

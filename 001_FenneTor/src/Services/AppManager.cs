@@ -175,8 +175,7 @@ namespace FenneTor
         }
 
         /// <summary>
-        /// Always returns a model, because the details page applies the device details only when
-        /// this result is not null; CurrentWeather is null when no weather is available.
+        /// Always returns a model; CurrentWeather is null when no weather is available.
         /// </summary>
         public async Task<DeviceDetailsModel> GetCurrentWeather(int deviceId, GeoLocation location)
         {

@@ -727,7 +727,10 @@ namespace FenneTor.ViewModels
         internal async Task NoInternetAvailable()
         {
             App.Instance.NoInternetDialog = new NoInternetDialogPage();
-            await PopupNavigation.Instance.PopAllAsync();
+            if (PopupNavigation.Instance.PopupStack.Any())
+            {
+                await PopupNavigation.Instance.PopAllAsync();
+            }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog);
             return;
         }
@@ -754,7 +757,7 @@ namespace FenneTor.ViewModels
                 // is waited on first so that its location is used for weather.
                 if (DeviceModel.Latitude.Equals(0) && DeviceModel.Longitude.Equals(0))
                 {
-                    deviceDetailsTask.Wait();
+                    await deviceDetailsTask;
                     if (deviceDetailsTask.Result != null)
                     {
                         DeviceModel = deviceDetailsTask.Result;
@@ -770,17 +773,13 @@ namespace FenneTor.ViewModels
                 {
                     foreach (Task item in downloadTasks)
                     {
-                        // The details result replaces DeviceModel only when weather also returned,
-                        // and it must be applied before the other results because they write onto
-                        // DeviceModel. The loop runs in list order: details, alarms, registration,
-                        // weather. On this step alarms are applied before registration and
-                        // weather.
+                        // The details result replaces DeviceModel, and it must be applied before the
+                        // other results because they write onto DeviceModel. The loop runs in list
+                        // order: details, alarms, registration, weather. On this step alarms are
+                        // applied before registration and weather.
                         if (item.Equals(deviceDetailsTask))
                         {
-                            if (weatherTask.Result != null)
-                            {
-                                DeviceModel = deviceDetailsTask.Result;
-                            }
+                            DeviceModel = deviceDetailsTask.Result;
                         }
                         else if (item.Equals(deviceRegistrationTask))
                         {

@@ -76,7 +76,10 @@ namespace FenneTor.ViewModels
         {
             App.Instance.NoInternetDialog = new NoInternetDialogPage();
             // Existing popups are closed first so the no-internet dialog is the only one shown.
-            await PopupNavigation.Instance.PopAllAsync();
+            if (PopupNavigation.Instance.PopupStack.Any())
+            {
+                await PopupNavigation.Instance.PopAllAsync();
+            }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog);
         }
 
@@ -148,11 +151,9 @@ namespace FenneTor.ViewModels
                     historicalDetailModels = (List<HistoricalDetailsModel>)parameters["HistoricalDetails"];
                 }
 
-                Device.BeginInvokeOnMainThread(() =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    // Wait() blocks the main thread until Refresh finishes; any await inside it
-                    // that needs the UI thread to resume can stall here.
-                    Refresh().Wait();
+                    await Refresh();
                 });
             }
         }
@@ -176,7 +177,8 @@ namespace FenneTor.ViewModels
             }
             else
             {
-                historicalDetailModels = App.Instance.ActiveDevice.AllKPIsHistoricalDetailsList;
+                // A copy, since the names and values below are changed in place.
+                historicalDetailModels = App.Instance.ActiveDevice.AllKPIsHistoricalDetailsList.Clone();
                 GraphMetrics = App.Instance.ActiveDevice.MainPageMetrics.Where(c => c.GraphOnSummary).ToList();
                 App.Instance.FirebaseAnalyticsService.SendEvent("screen_view", new Dictionary<string, string>() { { "screen_name", "cs_7days_historical_detail" } });
             }
@@ -305,9 +307,7 @@ namespace FenneTor.ViewModels
                 });
             }
 
-            // Unlike the block above, this loop has no null check, so a null history list throws
-            // here.
-            foreach (var item in historicalDetailModels)
+            foreach (var item in historicalDetailModels ?? new List<HistoricalDetailsModel>())
             {
                 graphsHistorical = new GraphsHistoricalDetailsModel();
                 graphsHistorical.Metric = item.Metric;

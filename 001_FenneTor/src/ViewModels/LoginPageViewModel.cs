@@ -85,6 +85,7 @@ namespace FenneTor.ViewModels
         {
             LoggingIn = true;
             termsOfUseDialog = null;
+            user = null;
             
             //Check if the device has internet connection
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)

@@ -106,7 +106,7 @@ namespace FenneTor.ViewModels
         {
             // The "show all" key gets the localized label here; TenantsList is refreshed below so
             // its entry follows the current culture.
-            if (App.Instance.SelectedTenant.Equals(Constants.ShowAll))
+            if (Constants.ShowAll.Equals(App.Instance.SelectedTenant))
             {
                 SelectedTenant = AppResource.dashboard_Chiller_ShowAll;
             }

@@ -55,7 +55,10 @@ namespace FenneTor.ViewModels
             App.Instance.NoInternetDialog = new NoInternetDialogPage();
             // All open popups, including a loading popup, are closed first so the no-internet
             // dialog is the only popup on screen.
-            await PopupNavigation.Instance.PopAllAsync(true);
+            if (PopupNavigation.Instance.PopupStack.Count > 0)
+            {
+                await PopupNavigation.Instance.PopAllAsync(true);
+            }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog, true);
         }
 

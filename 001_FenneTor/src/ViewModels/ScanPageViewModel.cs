@@ -173,8 +173,8 @@ namespace FenneTor.ViewModels
         }
 
         /// <summary>
-        /// Marking the scan finished makes any pending scan callback do nothing, and unsubscribing
-        /// balances the subscribe in OnNavigatedTo.
+        /// Marking the scan finished makes any pending scan callback do nothing until OnNavigatedTo,
+        /// and unsubscribing balances the subscribe in OnNavigatedTo.
         /// </summary>
         public override void OnNavigatedFrom(INavigationParameters parameters)
         {
@@ -188,6 +188,10 @@ namespace FenneTor.ViewModels
 
         public override void OnNavigatedTo(INavigationParameters parameters)
         {
+            // Coming back re-arms the scanner that OnNavigatedFrom stopped.
+            ScanFinished = false;
+            IsAnalyzing = true;
+            IsScanning = true;
             // Set before subscribing so the handlers' view check passes.
             App.Instance.CurrentView = ActiveView.Scan;
             App.Instance.EventAggregator.GetEvent<ShowPushNotificationDialogEvent>().Subscribe(ShowPushAlarmDialog);
@@ -203,7 +207,10 @@ namespace FenneTor.ViewModels
             // Other popups are cleared first so this dialog is not stacked on the progress or
             // password popup.
             App.Instance.NoInternetDialog = new NoInternetDialogPage();
-            await PopupNavigation.Instance.PopAllAsync();
+            if (PopupNavigation.Instance.PopupStack.Count > 0)
+            {
+                await PopupNavigation.Instance.PopAllAsync();
+            }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog);
         }
 

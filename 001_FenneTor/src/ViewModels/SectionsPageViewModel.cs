@@ -211,7 +211,7 @@ namespace FenneTor.ViewModels
                 });
             }
 
-            foreach (var item in subSystemStatusModels)
+            foreach (var item in subSystemStatusModels ?? new List<SubSystemStatusModel>())
             {
                 var categoryVm = new SelectCategoryViewModel();
                 categoryVm.SubSystemStatusModel = item;
@@ -379,7 +379,10 @@ namespace FenneTor.ViewModels
             App.Instance.NoInternetDialog = new NoInternetDialogPage();
             // Open popups are closed first, so the no-internet dialog is not stacked over a loader
             // or another dialog.
-            await PopupNavigation.Instance.PopAllAsync(true);
+            if (PopupNavigation.Instance.PopupStack.Any())
+            {
+                await PopupNavigation.Instance.PopAllAsync(true);
+            }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog, true);
         }
 

@@ -60,6 +60,7 @@ namespace FenneTor.Views
         #region  Notch Display Handling
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == "SafeAreaInsets")
                 CheckSafeArea();
         }

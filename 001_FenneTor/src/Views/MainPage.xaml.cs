@@ -170,11 +170,11 @@ namespace FenneTor.Views
         }
 
         /// <summary>
-        /// Only SafeAreaInsets is handled here; other property names are not forwarded to the base
-        /// class.
+        /// Only SafeAreaInsets is handled here; every property name is forwarded to the base class.
         /// </summary>
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == "SafeAreaInsets")
             {
                 CheckSafeArea();

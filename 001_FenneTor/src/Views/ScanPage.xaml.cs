@@ -16,6 +16,9 @@ namespace FenneTor.Views
 {
     public partial class ScanPage : ContentPage
     {
+        // Whether the page is on screen; the silent sign-in below may end after it has left.
+        bool isShown;
+
         public ScanPage()
         {
             InitializeComponent();
@@ -24,6 +27,7 @@ namespace FenneTor.Views
         protected async override void OnAppearing()
         {
             base.OnAppearing();
+            isShown = true;
 
             UpdateLanguage();
 
@@ -36,7 +40,7 @@ namespace FenneTor.Views
                 await vm.Logout();
             }
             // Options are assigned before IsScanning is set below, so scanning starts with the
-            // back camera and QR codes only.
+            // back camera and QR codes only, and only while the page is still shown.
             ScannerView.Options = new MobileBarcodeScanningOptions
             {
                 UseFrontCameraIfAvailable = false,
@@ -45,12 +49,13 @@ namespace FenneTor.Views
             };
 
             ScanOverlay.TopText = AppResource.password_ScanQR;
-            ScannerView.IsScanning = true;
+            ScannerView.IsScanning = isShown;
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            isShown = false;
             // Stops the camera whenever the page leaves the screen; OnAppearing turns it back on.
             ScannerView.IsScanning = false;
         }
@@ -65,6 +70,7 @@ namespace FenneTor.Views
 
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == "SafeAreaInsets")
             {
                 CheckSafeArea();

@@ -45,6 +45,7 @@ namespace FenneTor.Views
 
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             // The padding is adjusted when the safe-area insets change.
             if (propertyName == "SafeAreaInsets")
             {

@@ -96,6 +96,7 @@ namespace FenneTor.Views
 
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
             if (propertyName == "SafeAreaInsets")
             {
                 // Runs only when the iOS safe-area insets change; the version label's bottom
