@@ -11,6 +11,6 @@ public class EmailService : IEmailService
     [Obsolete]
     public void ComposeMail(string recipient, string subject, string messagebody = null, Action<bool> completed = null)
     {
-        Device.OpenUri(new Uri($"mailto:{recipient}?subject={subject}&body={messagebody}"));
+        Device.OpenUri(new Uri($"mailto:{recipient}?subject={Uri.EscapeDataString(subject ?? string.Empty)}&body={Uri.EscapeDataString(messagebody ?? string.Empty)}"));
     }
 }

@@ -36,13 +36,22 @@ namespace FenneTor.Tests
             Phone.Run(() => storage.DeleteFile("a.bin"));
             Assert.False(Phone.OnMain(() => storage.FileExists("a.bin")));
 
+            // A failed save leaves the saves after it free to run.
+            Assert.ThrowsAny<IOException>(() => Phone.OnMain(() => storage.SaveAsync("no-folder/notes.txt", "lost")).GetAwaiter().GetResult());
+            Assert.True(Phone.OnMain(() => storage.SaveAsync("notes.txt", "third")).Wait(5000));
+            var closed = new MemoryStream();
+            closed.Dispose();
+            Assert.Throws<System.AggregateException>(() => Phone.OnMain(() => storage.SaveAsync("c.bin", "application/octet-stream", closed)).Wait(5000));
+            Assert.True(Phone.OnMain(() => storage.SaveAsync("notes.txt", "third")).Wait(5000));
+            Assert.Null(Phone.OnMain(() => storage.LoadUserToken()));
+
             // The sign-in marked this phone registered for Alice; it survives a restart.
             Restart();
             storage = Phone.OnMain(() => App.Instance.StorageService);
             Assert.Equal("UniqueUserId_" + AliceOid, Phone.OnMain(() => storage.LoadUserToken("UniqueUserId_" + AliceOid)));
             Assert.Null(Phone.OnMain(() => storage.LoadUserToken("UniqueUserId_other")));
             Assert.Equal("Alice Jones", Phone.OnMain(() => storage.LoadUserName()));
-            Assert.Equal("second", Phone.OnMain(() => storage.Load("notes.txt")));
+            Assert.Equal("third", Phone.OnMain(() => storage.Load("notes.txt")));
         }
 
         [Fact]

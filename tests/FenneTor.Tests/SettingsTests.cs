@@ -107,7 +107,7 @@ namespace FenneTor.Tests
             var screen = Phone.Screen();
             Assert.Contains("> intent: android.intent.action.DIAL tel:" + Constants.CarrierSupportNumber, screen);
             Assert.Contains("> open: mailto:" + Constants.CarrierSupportEmail, screen);
-            Assert.Contains("Account Info: Alice Jones (11111111-0000-0000-0000-000000000001)", screen);
+            Assert.Contains("Account Info: Alice Jones (11111111-0000-0000-0000-000000000001)", System.Uri.UnescapeDataString(screen));
             Assert.Contains("> open: " + Constants.FenneTorWebsite, screen);
         }
 

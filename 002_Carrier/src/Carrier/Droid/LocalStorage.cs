@@ -29,15 +29,21 @@ namespace Carrier.Droid
 		public async Task SaveAsync(string filename, string data)
 		{
 			await semaphore.WaitAsync();
-			string filePath = CreatePathToFile(filename);
-
-			// CreateText overwrites any existing file and throws if a folder in the path does not
-			// exist.
-			using (StreamWriter sw = File.CreateText(filePath))
+			try
 			{
-				await sw.WriteAsync(data);
+				string filePath = CreatePathToFile(filename);
+
+				// CreateText overwrites any existing file and throws if a folder in the path does not
+				// exist; the semaphore is released all the same.
+				using (StreamWriter sw = File.CreateText(filePath))
+				{
+					await sw.WriteAsync(data);
+				}
 			}
-			semaphore.Release();
+			finally
+			{
+				semaphore.Release();
+			}
 		}
 
 		public async Task<string> LoadAsync(string filename)
@@ -57,15 +63,21 @@ namespace Carrier.Droid
 		{
 			string filePath = System.IO.Path.Combine(System.Environment.GetFolderPath(
 			   System.Environment.SpecialFolder.MyDocuments), filename);
-			using (var fileStream = File.Open(filePath, FileMode.Create))
+			await semaphore.WaitAsync();
+			try
 			{
-				await semaphore.WaitAsync();
-				// Rewinds the stream so the whole buffer is written, even after the caller has
-				// just filled it.
-				stream.Position = 0;
-				await stream.CopyToAsync(fileStream);
-				fileStream.Flush();
-				fileStream.Close();
+				using (var fileStream = File.Open(filePath, FileMode.Create))
+				{
+					// Rewinds the stream so the whole buffer is written, even after the caller has
+					// just filled it.
+					stream.Position = 0;
+					await stream.CopyToAsync(fileStream);
+					fileStream.Flush();
+					fileStream.Close();
+				}
+			}
+			finally
+			{
 				semaphore.Release();
 			}
 		}
@@ -157,7 +169,7 @@ namespace Carrier.Droid
 		public string LoadUserToken(string uniqueId = null)
 		{
 			
-			if (Application.Current.Properties.ContainsKey(uniqueId)) {
+			if (uniqueId != null && Application.Current.Properties.ContainsKey(uniqueId)) {
 				return (string)Application.Current.Properties[uniqueId];
 			}
             else { 
