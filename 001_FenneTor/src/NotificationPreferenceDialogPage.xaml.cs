@@ -66,7 +66,8 @@ namespace FenneTor
                     }
                     await PopupNavigation.Instance.PopAsync();
                 }
-                else
+                // Without internet the no-internet dialog has already replaced this one.
+                else if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
                     await ShowErrorDialog();
                 }

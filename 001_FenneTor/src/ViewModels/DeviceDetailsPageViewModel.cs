@@ -258,8 +258,7 @@ namespace FenneTor.ViewModels
         }
 
         /// <summary>
-        /// Read once from the user's permissions when the view model is built; later refreshes can
-        /// only turn it off.
+        /// Read from the user's permissions when the view model is built and again on each refresh.
         /// </summary>
         private bool isServicePasswordEnabled = App.Instance.CheckPermission(Constants.ServicePasswordMgt);
 
@@ -937,10 +936,7 @@ namespace FenneTor.ViewModels
                         }
                     }
 
-                    if (gaugableMetrics.Count == 0)
-                    {
-                        NoGauge = true;
-                    }
+                    NoGauge = gaugableMetrics.Count == 0;
 
                     if (DeviceModel.DeviceKpiMetrics != null && DeviceModel.DeviceKpiMetrics.Count > 0)
                     {
@@ -956,6 +952,7 @@ namespace FenneTor.ViewModels
                         }
 
                         KpiMetrics = l;
+                        NoDeviceKpiAvailable = false;
                     }
                     else
                     {
@@ -1016,10 +1013,10 @@ namespace FenneTor.ViewModels
 
                     IsCustomerServiceAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && isNotPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerServicePassword);
                     IsCustomerFactoryAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && DeviceModel.IsSpecialCustomer && isNotPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerFactoryPassword);
-                    // The &= keeps the permission value read when the view model was built, so
-                    // these flags can only turn off across refreshes and never turn back on.
-                    IsFactoryPasswordEnabled &= isNotPIC6;
-                    IsServicePasswordEnabled &= isNotPIC6;
+                    // The permission is read again on each refresh, so a later device can turn
+                    // these flags back on.
+                    IsFactoryPasswordEnabled = App.Instance.CheckPermission(Constants.FactoryPasswordMgt) && isNotPIC6;
+                    IsServicePasswordEnabled = App.Instance.CheckPermission(Constants.ServicePasswordMgt) && isNotPIC6;
 
                     IsAccessOrPasswordEnabled = IsCustomerServiceAccessCodeEnabled || IsCustomerFactoryAccessCodeEnabled || IsFactoryPasswordEnabled || IsServicePasswordEnabled;
 

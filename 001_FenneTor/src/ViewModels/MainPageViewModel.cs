@@ -382,7 +382,7 @@ namespace FenneTor.ViewModels
 
             if (!await Refresh("", "", App.Instance.SelectedTenant, ResultsPageSize, ResultsPageStartIndex))
             {
-                SelectedTenant = App.Instance.TenantsList[existingTenent];
+                SelectedTenant = existingTenent != null ? App.Instance.TenantsList[existingTenent] : null;
                 App.Instance.SelectedTenant = existingTenent;
             }
             SearchText = string.Empty;

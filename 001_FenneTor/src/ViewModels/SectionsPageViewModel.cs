@@ -297,7 +297,7 @@ namespace FenneTor.ViewModels
 
         private void ErrorLoadingImage()
         {
-            IsLoading = true;
+            IsLoading = false;
         }
 
         private void ShowImage()
