@@ -1,9 +1,5 @@
 using Newtonsoft.Json;
 
-namespace ObjectExtensions
-{
-}
-
 namespace FenneTor
 {
     public static class ObjectExtensions

@@ -1,6 +1,5 @@
 using FenneTor.Model;
 using FenneTor.Resx;
-using FenneTor.Services;
 using FenneTor.Views;
 using Prism.AppModel;
 using Prism.Commands;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using FenneTor.Events;
 using FenneTor.Model;
-using FenneTor.Styles;
 using FenneTor.Views;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

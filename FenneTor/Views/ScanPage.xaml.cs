@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 using FenneTor.Resx;
 using FenneTor.Helpers;
-using FenneTor.Base;
 using System.Collections.Generic;
 using ZXing.Mobile;
 using ZXing;
