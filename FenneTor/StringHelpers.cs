@@ -14,14 +14,14 @@ namespace FenneTor
         /// </summary>
         public static string LastUpdatedString(DateTime timeStamp)
         {
-            var oLastUpdated = DateTime.Now - App.Instance.TimeStamp;
+            var sinceUpdate = DateTime.Now - App.Instance.TimeStamp;
             // The difference is in minutes, so the 1440 limit equals 24 hours.
-            double timeSpan = oLastUpdated.TotalMinutes;
-            if (timeSpan <= 1440)
+            double minutes = sinceUpdate.TotalMinutes;
+            if (minutes <= 1440)
             {
                 return Resx.AppResource.dashboard_UpdatedToday+ " " + App.Instance.TimeStamp.ToString("h:mm tt");
             }
-            else if (timeSpan > 1440)
+            else if (minutes > 1440)
             {
                 return Resx.AppResource.dashboard_Updated + " " + App.Instance.TimeStamp.ToString("h:mm tt");
             }
@@ -98,12 +98,12 @@ namespace FenneTor
         {
             // Takes the assembly name from the second field of WebService's assembly-qualified
             // name.
-            var assembly = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
-            Assembly assemblies = Assembly.Load(new AssemblyName(assembly));
-            assemblies.GetManifestResourceNames();
+            var assemblyName = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
+            Assembly assembly = Assembly.Load(new AssemblyName(assemblyName));
+            assembly.GetManifestResourceNames();
             // Reads the embedded resource <assembly>.Data.<name>.json; returns an empty string
             // when it is missing.
-            Stream stream = assemblies.GetManifestResourceStream($"{assembly}.Data.{jsonName}.json");
+            Stream stream = assembly.GetManifestResourceStream($"{assemblyName}.Data.{jsonName}.json");
             string text = string.Empty;
             if (stream != null)
             {

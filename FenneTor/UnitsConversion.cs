@@ -80,26 +80,26 @@ namespace FenneTor
                 }
 
                 // Depends on UnitsData having finished loading; until then this line throws.
-                bool exists = UnitsHelper.UnitsData.ItoMMapping.ContainsKey(unit.ToLower());
-                string retUnit1 = unit;
-                String retValue1 = value;
+                bool toMetric = UnitsHelper.UnitsData.ItoMMapping.ContainsKey(unit.ToLower());
+                string metricUnit = unit;
+                String metricValue = value;
 
-                if (exists)
+                if (toMetric)
                 {
-                    UnitsHelper.UnitsData.ItoMMapping.TryGetValue(unit.ToLower(), out retUnit1);
-                    float dummy;
-                    UnitsHelper.UnitsData.ItoMConversion.TryGetValue(unit.ToLower(), out dummy);
-                    float dummy2;
+                    UnitsHelper.UnitsData.ItoMMapping.TryGetValue(unit.ToLower(), out metricUnit);
+                    float factor;
+                    UnitsHelper.UnitsData.ItoMConversion.TryGetValue(unit.ToLower(), out factor);
+                    float number;
                     // An unparsable value becomes 0, and a unit with no factor multiplies by 0.
-                    float.TryParse(value, out dummy2);
-                    retValue1 = Convert.ToString(Math.Round(dummy2 * dummy, 2));
+                    float.TryParse(value, out number);
+                    metricValue = Convert.ToString(Math.Round(number * factor, 2));
                 }
 
                 return new UnitObject()
                 {
-                    Unit = retUnit1,
-                    Value = retValue1,
-                    Converted = exists
+                    Unit = metricUnit,
+                    Value = metricValue,
+                    Converted = toMetric
                 };
             }
 
@@ -126,28 +126,28 @@ namespace FenneTor
                 };
             }
 
-            bool exists1 = UnitsHelper.UnitsData.MtoIMapping.ContainsKey(unit.ToLower());
-            string retUnit = unit;
-            String retValue2 = value;
+            bool toImperial = UnitsHelper.UnitsData.MtoIMapping.ContainsKey(unit.ToLower());
+            string imperialUnit = unit;
+            String imperialValue = value;
 
-            if (exists1)
+            if (toImperial)
             {
-                UnitsHelper.UnitsData.MtoIMapping.TryGetValue(unit.ToLower(), out retUnit);
-                float dummy;
+                UnitsHelper.UnitsData.MtoIMapping.TryGetValue(unit.ToLower(), out imperialUnit);
+                float factor;
                 // The factor is looked up by the imperial target unit and inverted. Example: a
                 // factor of 2 turns 10 into 5.
-                UnitsHelper.UnitsData.ItoMConversion.TryGetValue(retUnit.ToLower(), out dummy);
-                float dummy2;
-                float.TryParse(value, out dummy2);
+                UnitsHelper.UnitsData.ItoMConversion.TryGetValue(imperialUnit.ToLower(), out factor);
+                float number;
+                float.TryParse(value, out number);
                 // A missing factor is 0, so 1 / 0 gives Infinity as a float, with no exception.
-                retValue2 = Convert.ToString(Math.Round(dummy2 * (1 / dummy), 2));
+                imperialValue = Convert.ToString(Math.Round(number * (1 / factor), 2));
             }
 
             return new UnitObject()
             {
-                Unit = retUnit,
-                Value = retValue2,
-                Converted = exists1
+                Unit = imperialUnit,
+                Value = imperialValue,
+                Converted = toImperial
             };
         }
 

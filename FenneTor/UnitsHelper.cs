@@ -34,12 +34,12 @@ namespace FenneTor
 
         public static async Task<string> GetFormDetails(string jsonName)
         {
-            var assembly = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
-            Assembly assemblies = Assembly.Load(new AssemblyName(assembly));
-            assemblies.GetManifestResourceNames();
+            var assemblyName = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
+            Assembly assembly = Assembly.Load(new AssemblyName(assemblyName));
+            assembly.GetManifestResourceNames();
             // The resource is read from the Helpers folder, unlike StringHelpers.GetModelFromJson,
             // which reads from Data.
-            Stream stream = assemblies.GetManifestResourceStream($"{assembly}.Helpers.{jsonName}.json");
+            Stream stream = assembly.GetManifestResourceStream($"{assemblyName}.Helpers.{jsonName}.json");
             string text = string.Empty;
             if (stream != null)
             {

@@ -13,8 +13,8 @@ namespace FenneTor
         void SaveStream(string filename, string contentType, MemoryStream stream);
         bool FileExists(string filename);
         void DeleteFile(string filename);
-        void Write(string json, string t);
-        string Read(string t);
+        void Write(string json, string filename);
+        string Read(string filename);
         void SaveCredentials(string userName, string uniqueID);
         string LoadUserToken(string uniqueId = null);
         string LoadUserName();

@@ -858,31 +858,31 @@ namespace FenneTor.ViewModels
                         {
                             case 0:
                                 {
-                                    Metric fm = gaugableMetrics[i].Clone();
+                                    Metric metric = gaugableMetrics[i].Clone();
                                     FirstGauge = true;
-                                    UnitObj unit2 = UpdateMetric(fm.Name, fm.Units, fm.Val);
-                                    fm.Name = unit2.Name;
-                                    fm.Units = unit2.Unit;
-                                    fm.Val = unit2.Value;
+                                    UnitObj unit = UpdateMetric(metric.Name, metric.Units, metric.Val);
+                                    metric.Name = unit.Name;
+                                    metric.Units = unit.Unit;
+                                    metric.Val = unit.Value;
 
                                     // An empty reading has no scale, so the maximum is set to "1"
                                     // so the gauge has a non-zero range.
-                                    if (fm.Val.Equals("-"))
+                                    if (metric.Val.Equals("-"))
                                     {
-                                        fm.MaxValLimit = "1";
+                                        metric.MaxValLimit = "1";
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm.Name, gaugableMetrics[i].Units, fm.MaxValLimit);
+                                        UnitObj converted = UpdateMetric(metric.Name, gaugableMetrics[i].Units, metric.MaxValLimit);
                                         // The gauge maximum is the larger of the value and its
                                         // converted limit, so the needle never goes past the end.
                                         // A limit of zero or less falls back to "1". Example:
                                         // value 120 with limit 100 gives a maximum of 120, and
                                         // value 50 with limit 0 gives a maximum of "1".
-                                        fm.MaxValLimit = Convert.ToDouble(fm.Val) > Convert.ToDouble(converted.Value) ? fm.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
+                                        metric.MaxValLimit = Convert.ToDouble(metric.Val) > Convert.ToDouble(converted.Value) ? metric.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
                                     }
 
-                                    FirstMetric = fm;
+                                    FirstMetric = metric;
                                 }
                                 break;
 
@@ -890,23 +890,23 @@ namespace FenneTor.ViewModels
                                 {
                                     SecondGauge = true;
 
-                                    Metric fm1 = gaugableMetrics[i].Clone();
-                                    UnitObj unit2 = UpdateMetric(fm1.Name, fm1.Units, fm1.Val);
-                                    fm1.Name = unit2.Name;
-                                    fm1.Units = unit2.Unit;
-                                    fm1.Val = unit2.Value;
+                                    Metric metric = gaugableMetrics[i].Clone();
+                                    UnitObj unit = UpdateMetric(metric.Name, metric.Units, metric.Val);
+                                    metric.Name = unit.Name;
+                                    metric.Units = unit.Unit;
+                                    metric.Val = unit.Value;
 
-                                    if (fm1.Val.Equals("-"))
+                                    if (metric.Val.Equals("-"))
                                     {
-                                        fm1.MaxValLimit = "1";
+                                        metric.MaxValLimit = "1";
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm1.Name, gaugableMetrics[i].Units, fm1.MaxValLimit);
-                                        fm1.MaxValLimit = Convert.ToDouble(fm1.Val) > Convert.ToDouble(converted.Value) ? fm1.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
+                                        UnitObj converted = UpdateMetric(metric.Name, gaugableMetrics[i].Units, metric.MaxValLimit);
+                                        metric.MaxValLimit = Convert.ToDouble(metric.Val) > Convert.ToDouble(converted.Value) ? metric.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
                                     }
 
-                                    SecondMetric = fm1;
+                                    SecondMetric = metric;
                                 }
                                 break;
 
@@ -914,23 +914,23 @@ namespace FenneTor.ViewModels
                                 {
                                     ThirdGauge = true;
 
-                                    Metric fm2 = gaugableMetrics[i].Clone();
-                                    UnitObj unit2 = UpdateMetric(fm2.Name, fm2.Units, fm2.Val);
-                                    fm2.Name = unit2.Name;
-                                    fm2.Units = unit2.Unit;
-                                    fm2.Val = unit2.Value;
+                                    Metric metric = gaugableMetrics[i].Clone();
+                                    UnitObj unit = UpdateMetric(metric.Name, metric.Units, metric.Val);
+                                    metric.Name = unit.Name;
+                                    metric.Units = unit.Unit;
+                                    metric.Val = unit.Value;
 
-                                    if (fm2.Val.Equals("-"))
+                                    if (metric.Val.Equals("-"))
                                     {
-                                        fm2.MaxValLimit = "1";
+                                        metric.MaxValLimit = "1";
                                     }
                                     else
                                     {
-                                        UnitObj converted = UpdateMetric(fm2.Name, gaugableMetrics[i].Units, fm2.MaxValLimit);
-                                        fm2.MaxValLimit = Convert.ToDouble(fm2.Val) > Convert.ToDouble(converted.Value) ? fm2.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
+                                        UnitObj converted = UpdateMetric(metric.Name, gaugableMetrics[i].Units, metric.MaxValLimit);
+                                        metric.MaxValLimit = Convert.ToDouble(metric.Val) > Convert.ToDouble(converted.Value) ? metric.Val : Convert.ToDouble(converted.Value) > 0 ? converted.Value : "1";
                                     }
 
-                                    ThirdMetric = fm2;
+                                    ThirdMetric = metric;
                                 }
                                 break;
                         }
@@ -940,18 +940,18 @@ namespace FenneTor.ViewModels
 
                     if (DeviceModel.DeviceKpiMetrics != null && DeviceModel.DeviceKpiMetrics.Count > 0)
                     {
-                        List<Metric> l = new List<Metric>();
+                        List<Metric> kpis = new List<Metric>();
                         for (int i = 0; i < DeviceModel.DeviceKpiMetrics.Count; i++)
                         {
-                            Metric fm = DeviceModel.DeviceKpiMetrics[i].Clone();
-                            UnitObj unit = UpdateMetric(fm.Name, fm.Units, fm.Val, true);
-                            fm.Name = unit.Name;
-                            fm.Units = unit.Unit;
-                            fm.Val = unit.Value;
-                            l.Add(fm);
+                            Metric metric = DeviceModel.DeviceKpiMetrics[i].Clone();
+                            UnitObj unit = UpdateMetric(metric.Name, metric.Units, metric.Val, true);
+                            metric.Name = unit.Name;
+                            metric.Units = unit.Unit;
+                            metric.Val = unit.Value;
+                            kpis.Add(metric);
                         }
 
-                        KpiMetrics = l;
+                        KpiMetrics = kpis;
                         NoDeviceKpiAvailable = false;
                     }
                     else
@@ -1007,16 +1007,15 @@ namespace FenneTor.ViewModels
                     ModelNumber = DeviceModel.Model;
                     StatusIconColor = DeviceModel.StatusIconColor;
 
-                    // The name reads the opposite of the test: this is true when the gateway IS
-                    // "PIC6", and it then gates every password and access-code option below.
-                    bool isNotPIC6 = DeviceModel.GatewayType.ToUpper() == "PIC6";
+                    // A "PIC6" gateway gates every password and access-code option below.
+                    bool isPIC6 = DeviceModel.GatewayType.ToUpper() == "PIC6";
 
-                    IsCustomerServiceAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && isNotPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerServicePassword);
-                    IsCustomerFactoryAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && DeviceModel.IsSpecialCustomer && isNotPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerFactoryPassword);
+                    IsCustomerServiceAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && isPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerServicePassword);
+                    IsCustomerFactoryAccessCodeEnabled = DeviceModel.IsSpecialPasswordEnabled && DeviceModel.IsSpecialCustomer && isPIC6 && App.Instance.CheckPermission(Constants.SpecialCustomerFactoryPassword);
                     // The permission is read again on each refresh, so a later device can turn
                     // these flags back on.
-                    IsFactoryPasswordEnabled = App.Instance.CheckPermission(Constants.FactoryPasswordMgt) && isNotPIC6;
-                    IsServicePasswordEnabled = App.Instance.CheckPermission(Constants.ServicePasswordMgt) && isNotPIC6;
+                    IsFactoryPasswordEnabled = App.Instance.CheckPermission(Constants.FactoryPasswordMgt) && isPIC6;
+                    IsServicePasswordEnabled = App.Instance.CheckPermission(Constants.ServicePasswordMgt) && isPIC6;
 
                     IsAccessOrPasswordEnabled = IsCustomerServiceAccessCodeEnabled || IsCustomerFactoryAccessCodeEnabled || IsFactoryPasswordEnabled || IsServicePasswordEnabled;
 
@@ -1128,24 +1127,24 @@ namespace FenneTor.ViewModels
                 Name = val;
             }
 
-            UnitObj u1 = new UnitObj();
-            u1.Name = Name;
+            UnitObj display = new UnitObj();
+            display.Name = Name;
 
             // A null or empty value is shown as "-", never as "0", so a missing reading looks
             // different from a zero reading. The unit is still converted by passing "0" through
             // the metric conversion.
             if (string.IsNullOrEmpty(Val))
             {
-                u1.Unit = string.Empty;
-                u1.Value = "-";
+                display.Unit = string.Empty;
+                display.Value = "-";
 
                 if (kpiUnitConvert)
                 {
                     UnitsConversion.UnitObject emptyConversion = UnitsConversion.convertValue(Unit.ToLower(), "0", "Metric");
-                    u1.Unit = emptyConversion.Unit;
+                    display.Unit = emptyConversion.Unit;
                 }
 
-                return u1;
+                return display;
             }
 
             if (kpiUnitConvert)
@@ -1157,17 +1156,17 @@ namespace FenneTor.ViewModels
                 // cannot hold, and NaN is shown as "0".
                 if (StringHelpers.IsNumber(Val))
                 {
-                    if (decimal.TryParse(unitConversion.Value, out decimal result))
+                    if (decimal.TryParse(unitConversion.Value, out decimal decimalResult))
                     {
-                        unitConversion.Value = Convert.ToString(Math.Round(result, 2));
+                        unitConversion.Value = Convert.ToString(Math.Round(decimalResult, 2));
                     }
-                    else if (double.TryParse(unitConversion.Value, out double result2))
+                    else if (double.TryParse(unitConversion.Value, out double doubleResult))
                     {
-                        unitConversion.Value = double.IsNaN(result2) ? "0" : result2.ToString();
+                        unitConversion.Value = double.IsNaN(doubleResult) ? "0" : doubleResult.ToString();
                     }
-                    else if (int.TryParse(unitConversion.Value, out int result3))
+                    else if (int.TryParse(unitConversion.Value, out int intResult))
                     {
-                        unitConversion.Value = result3.ToString();
+                        unitConversion.Value = intResult.ToString();
                     }
                 }
                 else if (kpiTextRequired)
@@ -1190,24 +1189,24 @@ namespace FenneTor.ViewModels
                     unitConversion.Value = "0";
                 }
 
-                u1.Unit = unitConversion.Unit;
-                u1.Value = unitConversion.Value;
+                display.Unit = unitConversion.Unit;
+                display.Value = unitConversion.Value;
             }
             else
             {
                 if (StringHelpers.IsNumber(Val))
                 {
-                    if (decimal.TryParse(Val, out decimal result))
+                    if (decimal.TryParse(Val, out decimal decimalResult))
                     {
-                        Val = Convert.ToString(Math.Round(result, 2));
+                        Val = Convert.ToString(Math.Round(decimalResult, 2));
                     }
-                    else if (double.TryParse(Val, out double result2))
+                    else if (double.TryParse(Val, out double doubleResult))
                     {
-                        Val = double.IsNaN(result2) ? "0" : result2.ToString();
+                        Val = double.IsNaN(doubleResult) ? "0" : doubleResult.ToString();
                     }
-                    else if (int.TryParse(Val, out int result3))
+                    else if (int.TryParse(Val, out int intResult))
                     {
-                        Val = result3.ToString();
+                        Val = intResult.ToString();
                     }
                 }
                 else if (kpiTextRequired)
@@ -1228,11 +1227,11 @@ namespace FenneTor.ViewModels
                     Val = "0";
                 }
 
-                u1.Unit = Unit;
-                u1.Value = Val;
+                display.Unit = Unit;
+                display.Value = Val;
             }
 
-            return u1;
+            return display;
         }
 
         private async Task<MetricsModel> GetChineseMetrics()

@@ -46,13 +46,13 @@ namespace FenneTor.ViewModels
                     // Device ids that do not parse or are not positive are ignored.
                     if (id > 0)
                     {
-                        DeviceDetailsModel swap = new DeviceDetailsModel()
+                        DeviceDetailsModel device = new DeviceDetailsModel()
                         {
                             DeviceId = id
                         };
                         // Only the id is set; the details page must load the rest of the device
                         // from it.
-                        App.Instance.ActiveDevice = swap;
+                        App.Instance.ActiveDevice = device;
                         await _navigationService.NavigateAsync(Constants.DetailsPage);
                     }
                 }
@@ -211,7 +211,7 @@ namespace FenneTor.ViewModels
                             // Conversion runs before the numeric check, so a non-numeric value is
                             // still passed to convertValue even though its result is then
                             // discarded for "0".
-                            UnitsConversion.UnitObject to_return = UnitsConversion.convertValue(unit.ToLower(), metric.Value, "Metric");
+                            UnitsConversion.UnitObject converted = UnitsConversion.convertValue(unit.ToLower(), metric.Value, "Metric");
 
                             if (StringHelpers.IsNumber(metric.Value))
                             {
@@ -219,17 +219,17 @@ namespace FenneTor.ViewModels
                                 // decimal branch rounds, e.g. "12.3456" becomes "12.35". A value
                                 // that only parses as double, such as "1e400" (which overflows to
                                 // infinity) or "NaN", falls through, with NaN becoming "0".
-                                if (decimal.TryParse(to_return.Value, out decimal decimalValue))
+                                if (decimal.TryParse(converted.Value, out decimal decimalValue))
                                 {
                                     metric.Value = Convert.ToString(Math.Round(decimalValue, 2));
                                 }
-                                else if (double.TryParse(to_return.Value, out double doubleValue))
+                                else if (double.TryParse(converted.Value, out double doubleValue))
                                 {
                                     // NaN is charted as "0" rather than left as text the graph
                                     // cannot plot.
                                     metric.Value = double.IsNaN(doubleValue) ? "0" : doubleValue.ToString();
                                 }
-                                else if (int.TryParse(to_return.Value, out int intValue))
+                                else if (int.TryParse(converted.Value, out int intValue))
                                 {
                                     metric.Value = intValue.ToString();
                                 }
@@ -240,7 +240,7 @@ namespace FenneTor.ViewModels
                                 // appear as zero points.
                                 metric.Value = "0";
                             }
-                            metric.Unit = to_return.Unit;
+                            metric.Unit = converted.Unit;
                         }
                         else
                         {
@@ -278,8 +278,8 @@ namespace FenneTor.ViewModels
                         {
                             // A dummy "0" value is converted only to learn the converted unit's
                             // name.
-                            UnitsConversion.UnitObject to_return = UnitsConversion.convertValue(unit.ToLower(), "0", "Metric");
-                            unit = to_return.Unit;
+                            UnitsConversion.UnitObject converted = UnitsConversion.convertValue(unit.ToLower(), "0", "Metric");
+                            unit = converted.Unit;
                         }
 
                         if (langconversionRequired)

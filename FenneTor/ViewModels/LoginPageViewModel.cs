@@ -120,9 +120,9 @@ namespace FenneTor.ViewModels
                 // The tasks are handled in the order they were added: registration, then status,
                 // then user info. A status that ends the login returns before the user info is
                 // applied.
-                foreach (var d in downloadTasks)
+                foreach (var task in downloadTasks)
                 {
-                    if (d.Equals(userRegistrationTask))
+                    if (task.Equals(userRegistrationTask))
                     {
                         if (userRegistrationTask.Result != null) {
                             var userId = userRegistrationTask.Result;
@@ -135,7 +135,7 @@ namespace FenneTor.ViewModels
                         }                        
                     }
 
-                    if (d.Equals(userStatusTask))
+                    if (task.Equals(userStatusTask))
                     {
                         if (userStatusTask.Result != null)
                         {
@@ -174,7 +174,7 @@ namespace FenneTor.ViewModels
                         }
                     }
 
-                    if (d.Equals(userInfoTask))
+                    if (task.Equals(userInfoTask))
                     {
                         if (userInfoTask.Result != null)
                         {

@@ -168,7 +168,7 @@ namespace FenneTor.ViewModels
             if (result.Success && result.Data != null)
             {
                 App.Instance.SearchResults = (SearchResults)result.Data;
-                var lgroupedDevices = new List<Grouping<string, DeviceModel>>();
+                var groups = new List<Grouping<string, DeviceModel>>();
 
                 foreach (var gd in App.Instance.SearchResults.GroupedDevices)
                 {
@@ -177,7 +177,7 @@ namespace FenneTor.ViewModels
                     // is kept whole.
                     var newKey = gd.Key.Split(new string[] { "~*" }, StringSplitOptions.None).FirstOrDefault();
                     newKey = newKey != null ? newKey : "Site Name";
-                    lgroupedDevices.Add(new Grouping<string, DeviceModel>(newKey, gd.Devices));
+                    groups.Add(new Grouping<string, DeviceModel>(newKey, gd.Devices));
                     // App.Instance.GroupedDevices keeps the raw groups with their full keys, while
                     // GroupedDevices holds the display keys; both grow together for every loaded
                     // page.
@@ -189,13 +189,13 @@ namespace FenneTor.ViewModels
                 Device.BeginInvokeOnMainThread(() => {
                     // The lists are cleared here only when the first page comes back empty; on
                     // later pages an empty result leaves what is already shown.
-                    if (lgroupedDevices.Count == 0 && pageStartIndex == 0)
+                    if (groups.Count == 0 && pageStartIndex == 0)
                     {
                         GroupedDevices.Clear();
                         App.Instance.GroupedDevices.Clear();
                     }
 
-                    GroupedDevices.AddRange(lgroupedDevices);
+                    GroupedDevices.AddRange(groups);
 
                     if (GroupedDevices.Count > 0)
                     {

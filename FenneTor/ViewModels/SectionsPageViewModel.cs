@@ -146,21 +146,21 @@ namespace FenneTor.ViewModels
                         {
                             // The conversion runs for every metric. For non-numeric values only
                             // its Unit is used, further down.
-                            UnitsConversion.UnitObject returnResult = UnitsConversion.convertValue(metric.Units.ToLower(), metric.Val, "Metric");
+                            UnitsConversion.UnitObject converted = UnitsConversion.convertValue(metric.Units.ToLower(), metric.Val, "Metric");
 
                             if (metric.Val.IsNumber())
                             {
                                 // Parsing tries decimal, then double, then int. Decimal is rounded
                                 // to 2 places, so "12.345" becomes "12.35". A double NaN is shown
                                 // as "0".
-                                if (Decimal.TryParse(returnResult.Value, out decimal decimalResult))
+                                if (Decimal.TryParse(converted.Value, out decimal decimalResult))
                                     metric.Val = Convert.ToString(Math.Round(decimalResult, 2));
-                                else if (Double.TryParse(returnResult.Value, out double doubleResult))
+                                else if (Double.TryParse(converted.Value, out double doubleResult))
                                     metric.Val = double.IsNaN(doubleResult) ? "0" : doubleResult.ToString();
-                                else if (int.TryParse(returnResult.Value, out int intResult))
+                                else if (int.TryParse(converted.Value, out int intResult))
                                     metric.Val = intResult.ToString();
 
-                                metric.Units = returnResult.Unit;
+                                metric.Units = converted.Unit;
                                 metric.ValWithUnit = metric.Val + metric.Units;
                             }
                             else
@@ -175,7 +175,7 @@ namespace FenneTor.ViewModels
                                 {
                                     metric.Val = "-";
                                 }
-                                metric.ValWithUnit = metric.Val + returnResult.Unit;
+                                metric.ValWithUnit = metric.Val + converted.Unit;
                             }
                         }
                         else
@@ -258,10 +258,10 @@ namespace FenneTor.ViewModels
             {
                 // A DeviceId that fails to parse becomes 0, so non-numeric, zero and negative ids
                 // are ignored.
-                int.TryParse(notification.DeviceId, out int result);
-                if (result > 0)
+                int.TryParse(notification.DeviceId, out int deviceId);
+                if (deviceId > 0)
                 {
-                    var model = new DeviceDetailsModel() { DeviceId = result };
+                    var model = new DeviceDetailsModel() { DeviceId = deviceId };
                     App.Instance.ActiveDevice = model;
                     await _navigationService.NavigateAsync(Constants.DetailsPage);
                 }
@@ -309,9 +309,9 @@ namespace FenneTor.ViewModels
         }
         private async void SelectedSection(object sender)
         {
-            var metricVal = sender as Metric;
+            var metric = sender as Metric;
             // Discrete metrics have no chart. The user gets an alert instead.
-            if (metricVal.DataTypeName.Equals("discrete"))
+            if (metric.DataTypeName.Equals("discrete"))
             {
                 await _dialogService.DisplayAlertAsync(AppResource.sectionDetails_GraphNotSupported, "", AppResource.OK);
             }
@@ -320,11 +320,10 @@ namespace FenneTor.ViewModels
                 // Finds the metric by MetricId in ActiveDevice.SubSystemMetrics and passes that
                 // instance on, not the displayed row, whose Name, Val and Units may have been
                 // translated or converted by Refresh.
-                var metricValFinal = App.Instance.ActiveDevice.SubSystemMetrics.SelectMany(SubSystemStatusModel => SubSystemStatusModel.Metrics, (SubSystemStatusModel, metric) => new { SubSystemStatusModel, metric })
-                                  .Where(a => a.metric.MetricId.Equals(metricVal.MetricId))
-                                  .Select(a => a.metric);
-                metricVal = metricValFinal.FirstOrDefault();
-                await ShowHistoricalDetails(metricVal);
+                var matches = App.Instance.ActiveDevice.SubSystemMetrics.SelectMany(subsystem => subsystem.Metrics)
+                                  .Where(subsystemMetric => subsystemMetric.MetricId.Equals(metric.MetricId));
+                metric = matches.FirstOrDefault();
+                await ShowHistoricalDetails(metric);
             }
         }
 

@@ -150,17 +150,17 @@ namespace FenneTor.ViewModels
                 
                 // The server gets only "en" or "zh"; any language other than the Chinese constant
                 // is sent as English.
-                string language = "en";
+                string languageCode = "en";
 
                 if (Language.Equals(Constants.Language_zh, StringComparison.OrdinalIgnoreCase))
                 {
-                    language = "zh";
+                    languageCode = "zh";
                 }
 
                 var success = await App.Instance.RestService.UpdateUserPreference(App.AuthenticationProvider.Email,
                                                                                   App.AuthenticationProvider.AuthUser.Identity.Name,
                                                                                   App.AuthenticationProvider.AuthUser.Identity.Email,
-                                                                                  language,
+                                                                                  languageCode,
                                                                                   Unit,
                                                                                   Mobile);
                 // Popped before the error alert so the alert is not hidden behind the busy popup.

@@ -76,10 +76,10 @@ namespace FenneTor.Views
         }
 
         /// <summary>
-        /// Returns the StatusCount whose boolean StatusValue equals name for the status matched
+        /// Returns the StatusCount whose boolean StatusValue equals value for the status matched
         /// case-insensitively. Returns 0 when there are no results, no match or an exception.
         /// </summary>
-        int GetCount(string status, bool name = true)
+        int GetCount(string status, bool value = true)
         {
             if (App.Instance.SearchResults != null)
             {
@@ -87,10 +87,10 @@ namespace FenneTor.Views
                 {
                     // FirstOrDefault yields null when no status has this name, so .StatusValues
                     // throws. The catch below turns that case into a count of 0.
-                    var statusType = App.Instance.SearchResults.Statuses.Where(i => i.StatusName.SafeToLower().Equals(status.ToLower())).FirstOrDefault().StatusValues;
-                    if (statusType != null && statusType.Find(i => i.StatusValue.Equals(name)) != null)
+                    var statusValues = App.Instance.SearchResults.Statuses.Where(i => i.StatusName.SafeToLower().Equals(status.ToLower())).FirstOrDefault().StatusValues;
+                    if (statusValues != null && statusValues.Find(i => i.StatusValue.Equals(value)) != null)
                     {
-                        return statusType.Where(i => i.StatusValue.Equals(name)).FirstOrDefault().StatusCount;
+                        return statusValues.Where(i => i.StatusValue.Equals(value)).FirstOrDefault().StatusCount;
                     }
                 }
                 catch (Exception e)

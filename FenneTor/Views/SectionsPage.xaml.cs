@@ -56,11 +56,11 @@ namespace FenneTor.Views
         private void CheckSafeArea()
         {
             var safeArea = this.On<iOS>().SafeAreaInsets();
-            var m = Padding;
+            var padding = Padding;
             // Only a top inset above 20 changes anything: an inset of 44, for example, sets top
             // padding to 10 and keeps the other sides.
             if (safeArea.Top > 20)
-                Padding = new Thickness(m.Left, 10, m.Right, m.Bottom);
+                Padding = new Thickness(padding.Left, 10, padding.Right, padding.Bottom);
         }
     }
 }

@@ -129,12 +129,12 @@ namespace Carrier.Droid
 			return Path.Combine(DocumentsPath, filename);
 		}
 
-		public void Write(string json, string t)
+		public void Write(string json, string filename)
 		{
 			string path = System.Environment.GetFolderPath(
 			   System.Environment.SpecialFolder.MyDocuments);
-			string filename = System.IO.Path.Combine(path, t);
-			using (var fileStream = File.Open(filename, FileMode.Create, FileAccess.Write))
+			string filePath = System.IO.Path.Combine(path, filename);
+			using (var fileStream = File.Open(filePath, FileMode.Create, FileAccess.Write))
 			{
 				using (var sw = new StreamWriter(fileStream))
 				{
@@ -143,12 +143,12 @@ namespace Carrier.Droid
 			}
 		}
 
-		public string Read(string t)
+		public string Read(string filename)
 		{
 			string path = System.Environment.GetFolderPath(
 			   System.Environment.SpecialFolder.MyDocuments);
-			string filename = System.IO.Path.Combine(path, t);
-			using (var fileStream = File.Open(filename, FileMode.Open, FileAccess.Read))
+			string filePath = System.IO.Path.Combine(path, filename);
+			using (var fileStream = File.Open(filePath, FileMode.Open, FileAccess.Read))
 			{
 				using (var sr = new StreamReader(fileStream))
 				{
