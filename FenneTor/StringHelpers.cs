@@ -64,10 +64,7 @@ namespace FenneTor
         /// </summary>
         public static bool IsNumber(object Expression)
         {
-            double retNum;
-
-            bool isNum = Double.TryParse(Convert.ToString(Expression), NumberStyles.Any, NumberFormatInfo.InvariantInfo, out retNum);
-            return isNum;
+            return Double.TryParse(Convert.ToString(Expression), NumberStyles.Any, NumberFormatInfo.InvariantInfo, out double number);
         }
 
         /// <summary>
@@ -100,7 +97,6 @@ namespace FenneTor
             // name.
             var assemblyName = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
             Assembly assembly = Assembly.Load(new AssemblyName(assemblyName));
-            assembly.GetManifestResourceNames();
             // Reads the embedded resource <assembly>.Data.<name>.json; returns an empty string
             // when it is missing.
             Stream stream = assembly.GetManifestResourceStream($"{assemblyName}.Data.{jsonName}.json");

@@ -27,8 +27,7 @@ namespace FenneTor
                 // The list index is mapped back to a key by position in App.Instance.TenantsList,
                 // so the list must be bound to that same collection in the same order; the Key is
                 // kept, while cells show Value.
-                SelectedItem = Enumerable.ElementAt(App.Instance.TenantsList, Convert.ToInt32(e.SelectedItemIndex)).Key;
-                return;
+                SelectedItem = App.Instance.TenantsList.ElementAt(e.SelectedItemIndex).Key;
             };
         }
 

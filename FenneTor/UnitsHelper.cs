@@ -36,7 +36,6 @@ namespace FenneTor
         {
             var assemblyName = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
             Assembly assembly = Assembly.Load(new AssemblyName(assemblyName));
-            assembly.GetManifestResourceNames();
             // The resource is read from the Helpers folder, unlike StringHelpers.GetModelFromJson,
             // which reads from Data.
             Stream stream = assembly.GetManifestResourceStream($"{assemblyName}.Helpers.{jsonName}.json");

@@ -507,7 +507,6 @@ namespace FenneTor.ViewModels
 
                 App.Instance.FirebaseAnalyticsService.SendEvent("cs_alarms", new Dictionary<string, string> { { "screen_name", "cs_alarms" } });
                 App.Instance.AlarmDetailsDialog.AddAlarmList(alarmViewCells);
-                chineseMetrics = null;
                 await PopupNavigation.Instance.PushAsync(App.Instance.AlarmDetailsDialog);
             }
             else
@@ -613,9 +612,7 @@ namespace FenneTor.ViewModels
                 // Null JSON fields are skipped, so PasswordModel keeps its default values for
                 // them.
                 PasswordModelObject = JsonConvert.DeserializeObject<PasswordModel>(result.Data.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-                string title = "Password";
-
-                App.Instance.PasswordDialog = new PasswordDialogPage(this, title);
+                App.Instance.PasswordDialog = new PasswordDialogPage(this, "Password");
                 await PopupNavigation.Instance.PushAsync(App.Instance.PasswordDialog);
             }
             else
@@ -731,7 +728,6 @@ namespace FenneTor.ViewModels
                 await PopupNavigation.Instance.PopAllAsync();
             }
             await PopupNavigation.Instance.PushAsync(App.Instance.NoInternetDialog);
-            return;
         }
 
         /// <summary>
@@ -1236,10 +1232,8 @@ namespace FenneTor.ViewModels
 
         private async Task<MetricsModel> GetChineseMetrics()
         {
-            MetricsModel result = new MetricsModel();
             string json = await StringHelpers.GetModelFromJson("MetricNames_zh");
-            result = json.ConvertJsonStringToModel<MetricsModel>();
-            return result;
+            return json.ConvertJsonStringToModel<MetricsModel>();
         }
 
         /// <summary>

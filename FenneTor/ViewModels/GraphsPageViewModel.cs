@@ -167,8 +167,7 @@ namespace FenneTor.ViewModels
             MetricsModel ChineseConvertedMetrics = new MetricsModel();
             if (langconversionRequired)
             {
-                MetricsModel temp = await GetChineseMetrics();
-                ChineseConvertedMetrics = temp;
+                ChineseConvertedMetrics = await GetChineseMetrics();
             }
             if (IsSingleGraph)
             {
@@ -192,7 +191,6 @@ namespace FenneTor.ViewModels
                     // when none matches, so every history entry's Metric must name exactly one
                     // graph metric or the Units read fails.
                     string unit = GraphMetrics.SingleOrDefault(i => i.Name.Equals(historicalDetail.Metric)).Units;
-                    string type = GraphMetrics.SingleOrDefault(i => i.Name.Equals(historicalDetail.Metric)).Type;
                     string ChineseMetricName = null;
                     // The Chinese name replaces the metric key, so any later lookup by the
                     // original name would no longer match this entry.
@@ -320,7 +318,6 @@ namespace FenneTor.ViewModels
             }
             // Repeated navigation with mode New adds another set of charts to
             // GrpahsHistoricalDetails, since the collection is never cleared.
-            ChineseConvertedMetrics = null;
         }
 
         public string MetricTitle

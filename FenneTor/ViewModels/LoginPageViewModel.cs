@@ -229,7 +229,7 @@ namespace FenneTor.ViewModels
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                         {
                             //android with direct url and store url
-                            url = string.Format($"{appVersionInfo.storeURL},{appVersionInfo.directURL}");
+                            url = $"{appVersionInfo.storeURL},{appVersionInfo.directURL}";
                         }
                         // Being below the minimum version forces the update. The method returns
                         // without opening the main page, for example with 1.2.0 installed and

@@ -87,11 +87,9 @@ namespace FenneTor.ViewModels
                 UserName = App.AuthenticationProvider.AuthUser.Identity.Name;
             }
             App.Instance.SetAppCulture();
-            var permission = App.Instance.CheckPermission(Constants.ServicePasswordMgt);
-            var permission2 = App.Instance.CheckPermission(Constants.FactoryPasswordMgt);
             // The password command is offered when either the service or the factory password
             // permission is granted.
-            HasPassword = permission == true || permission2 == true ? true : false;
+            HasPassword = App.Instance.CheckPermission(Constants.ServicePasswordMgt) || App.Instance.CheckPermission(Constants.FactoryPasswordMgt);
 
         }
 
@@ -421,7 +419,7 @@ namespace FenneTor.ViewModels
 
         public  void EmailSupport(string deviceID)
         {
-            App.Instance.MailService.ComposeMail(Constants.CarrierSupportEmail, string.Format(Constants.DeviceNotFoundSubject), string.Format(Constants.DeviceNotFoundBody, DateTime.Now.ToString(), deviceID), null);
+            App.Instance.MailService.ComposeMail(Constants.CarrierSupportEmail, Constants.DeviceNotFoundSubject, string.Format(Constants.DeviceNotFoundBody, DateTime.Now.ToString(), deviceID), null);
 
         }
 

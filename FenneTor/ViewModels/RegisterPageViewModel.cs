@@ -63,7 +63,7 @@ namespace FenneTor.ViewModels
 
         public async Task RegisterUser()
         {
-            if (await ValidRegisterForm() == true)
+            if (await ValidRegisterForm())
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
@@ -223,7 +223,6 @@ namespace FenneTor.ViewModels
         /// </summary>
         private async Task<bool> ValidRegisterForm()
         {
-            bool isValid = true;
             string EmailPattern = @"^\S+@\S+\.\S+$";
             // This must be set before the checks, because the login check below applies only to
             // internal users.
@@ -283,7 +282,7 @@ namespace FenneTor.ViewModels
             }
             // The organization is sent by id only, taken from the selected list item.
             UserRegistration.EntityId = SelectedEntity.Id;
-            return isValid;
+            return true;
         }
         #endregion
     }

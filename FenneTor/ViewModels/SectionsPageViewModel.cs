@@ -225,7 +225,6 @@ namespace FenneTor.ViewModels
                 // tapped.
                 Sections.Add(new Grouping<SelectCategoryViewModel, Metric>(sc, new List<Metric>()));
             });
-            metricsModel = null;
         }
 
         public async Task Logout()
@@ -245,9 +244,7 @@ namespace FenneTor.ViewModels
         private async Task<MetricsModel> GetChineseMetrics()
         {
             var chineseModel = await StringHelpers.GetModelFromJson("MetricNames_zh");
-            var convertedModel = chineseModel.ConvertJsonStringToModel<MetricsModel>();
-
-            return convertedModel;
+            return chineseModel.ConvertJsonStringToModel<MetricsModel>();
         }
 
         public async void ShowDeviceDetails(PushNotificationModel notification)

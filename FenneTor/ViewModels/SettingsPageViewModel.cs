@@ -200,17 +200,14 @@ namespace FenneTor.ViewModels
         /// </summary>
         private async Task<bool> IsValidMobile()
         {
-            bool result = true;
-
-            string pattern = Constants.PhoneFormatRegex;
-            if (!string.IsNullOrEmpty(Mobile) && !Regex.IsMatch(Mobile, pattern, RegexOptions.IgnoreCase))
+            if (!string.IsNullOrEmpty(Mobile) && !Regex.IsMatch(Mobile, Constants.PhoneFormatRegex, RegexOptions.IgnoreCase))
             {
                 await _dialogService.DisplayAlertAsync(AppResource.Error, AppResource.mobileFormatAlert, AppResource.OK);
                 Mobile = App.AuthenticationProvider.AuthUser.Identity.Mobile ?? string.Empty;
                 return false;
             }
 
-            return result;
+            return true;
         }
 
 

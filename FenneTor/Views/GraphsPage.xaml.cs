@@ -52,8 +52,7 @@ namespace FenneTor.Views
                 string dateFormat = "ddMMM";
                 // The label text comes from the axis LabelFormat "ddMMM", so dateFormat must match
                 // that XAML value; ParseExact throws if the label text does not fit it.
-                var converteddate = DateTimeHelper.DayFormat(DateTime.ParseExact(e.LabelContent, dateFormat, new CultureInfo("zh-Hans")));
-                e.LabelContent = converteddate;
+                e.LabelContent = DateTimeHelper.DayFormat(DateTime.ParseExact(e.LabelContent, dateFormat, new CultureInfo("zh-Hans")));
             }
         }
 
@@ -66,7 +65,7 @@ namespace FenneTor.Views
         }
         void CheckSafeArea()
         {
-            var safeInsets = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>());
+            var safeInsets = On<iOS>().SafeAreaInsets();
             var currentPagePadding = Padding;
             // Only insets taller than 20 change the padding: the top becomes 10 and the other
             // sides are kept. Otherwise the padding is left as it is.

@@ -152,7 +152,7 @@ namespace Carrier.Droid
 			{
 				using (var sr = new StreamReader(fileStream))
 				{
-					return sr.ReadToEnd().ToString();
+					return sr.ReadToEnd();
 				}
 			}
 		}
