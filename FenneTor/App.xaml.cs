@@ -143,7 +143,7 @@ namespace FenneTor
                 }
             }
             // Login always opens on start, whether or not push setup succeeded.
-            NavigationService.NavigateAsync("LoginPage");
+            NavigationService.NavigateAsync(Constants.LoginPage);
         }
 
         protected override void OnSleep()

@@ -378,7 +378,7 @@ namespace FenneTor.ViewModels
             App.Instance.GroupedDevices.Clear();
 
             //Navigate to login screen
-            await _navigationService.NavigateAsync("LoginPage");
+            await _navigationService.NavigateAsync(Constants.LoginPage);
         }
 
         /// <summary>
@@ -835,7 +835,7 @@ namespace FenneTor.ViewModels
                     // reverse. List.Remove with a null Find result does nothing.
                     if (DeviceModel.IsEvapTransInstalled)
                     {
-                        gaugableMetrics.Remove(gaugableMetrics.Find(p => p.Name.Equals("Load", StringComparison.OrdinalIgnoreCase)));
+                        gaugableMetrics.Remove(gaugableMetrics.Find(p => p.Name.Equals(Constants.LOAD, StringComparison.OrdinalIgnoreCase)));
                     }
                     else
                     {

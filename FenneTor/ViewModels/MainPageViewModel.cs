@@ -393,7 +393,7 @@ namespace FenneTor.ViewModels
             if (result)
             {
                 App.Instance.GroupedDevices.Clear();
-                await _navigationService.NavigateAsync("LoginPage");
+                await _navigationService.NavigateAsync(Constants.LoginPage);
             }
         }
 

@@ -17,7 +17,7 @@ namespace FenneTor.Views
 
             vm = (MainPageViewModel)BindingContext;
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 mainSearchBar.HeightRequest = 45;
                 mainSearchBar.Margin = new Thickness(0, 0, 0, 0);

@@ -79,7 +79,7 @@ namespace FenneTor.Views
             {
                 if (Regex.IsMatch(userNumber, pattern))
                 {
-                    ((Entry)sender).TextColor = Color.FromHex("#5A5F6E");
+                    ((Entry)sender).TextColor = Color.FromHex(Constants.RegularColor);
                     return;
                 }
                 ((Entry)sender).TextColor = Color.Red;
