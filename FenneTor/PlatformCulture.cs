@@ -15,9 +15,9 @@ namespace FenneTor
             // "Hans".
             if (PlatformString.IndexOf("-", System.StringComparison.Ordinal) > 0)
             {             
-                var dashIndex = PlatformString.Split('-');                
-                LanguageCode = dashIndex[0];
-                LocaleCode = dashIndex[1];
+                var parts = PlatformString.Split('-');                
+                LanguageCode = parts[0];
+                LocaleCode = parts[1];
             }
             else
             {

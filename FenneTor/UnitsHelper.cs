@@ -27,12 +27,12 @@ namespace FenneTor
 
         public static async Task LoadUnitData()
         {
-            var isoMappingJson = await GetFormDetails("UnitsMap");
-            UnitsData = ObjectExtensions.ConvertJsonStringToModel<UnitMapModel>(isoMappingJson).Units;
+            var unitsMapJson = await GetHelpersJson("UnitsMap");
+            UnitsData = unitsMapJson.ConvertJsonStringToModel<UnitMapModel>().Units;
 
         }
 
-        public static async Task<string> GetFormDetails(string jsonName)
+        public static async Task<string> GetHelpersJson(string jsonName)
         {
             var assemblyName = typeof(WebService).AssemblyQualifiedName.Split(',')[1].Trim();
             Assembly assembly = Assembly.Load(new AssemblyName(assemblyName));

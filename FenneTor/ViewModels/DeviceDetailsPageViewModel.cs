@@ -818,7 +818,7 @@ namespace FenneTor.ViewModels
         }
 
         /// <summary>
-        /// Method to UI
+        /// Copies the device model into the page's bindable properties.
         /// </summary>
         private void SyncModelToView()
         {
